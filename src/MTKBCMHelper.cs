@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.Threading;
-using BravoNix.HwSupport;
-using BravoNix.HwSupport.VELLELOR;
 
 
 namespace BravoNix
@@ -222,7 +220,7 @@ namespace BravoNix
         public static bool QueryResetDutTo(MTKSerialPort DutSPort, LogManager Log = null, Object Sender = null,
          VELLELORStartupMode StartupMode = VELLELORStartupMode.Normal)
         {
-            if (VELLELORDutProperties.Default.ModeSwitchMethod != ModeSwitchMethodType.VELLELORProgBoard)
+            if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
                 Log.PrintLog(Sender, "QueryResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
                 return false;
@@ -262,7 +260,7 @@ namespace BravoNix
           VELLELORStartupMode StartupMode = VELLELORStartupMode.Normal, int DelayMsAfterAppLaunch = 0)
         {
             // assume that the gVELLELORHelperSPort is already opened
-            if (VELLELORDutProperties.Default.ModeSwitchMethod != ModeSwitchMethodType.VELLELORProgBoard)
+            if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
                 Log.PrintLog(Sender, "ResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
                 return false;
@@ -345,7 +343,7 @@ namespace BravoNix
             int[] DutNums = new int[DutSPort == null ?
                 Properties.Settings.Default.NumDUTs : 1];
 
-            if (VELLELORDutProperties.Default.ModeSwitchMethod != ModeSwitchMethodType.VELLELORProgBoard)
+            if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
                 Log.PrintLog(Sender, FuncStr + " Fail. VELLELORHelper reset is not supported.", LogDetailLevel.LogRelevant);
                 return false;

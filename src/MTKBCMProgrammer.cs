@@ -1199,25 +1199,25 @@ namespace BravoNix
 
                 switch (hexRow.RowType)
                 {
-                    case (WICED_HEX_ROW.EXTENDED_SEGMENT_ADDRESS):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_EXT_SEGMENT_ADDR):
                         // The 16-bit payload is multiplied by 16. Example: 12 34 gives 0x12340.
                         SegmentAddr = (uint)((hexRow.Payload[0] << 12) + (hexRow.Payload[1] << 4));
                         Log.PrintLog(this, "Extended Segment Address(2) -> Set Segment Addr to :" + SegmentAddr.ToString("X08"), LogDetailLevel.LogEverything);
                         break;
-                    case (WICED_HEX_ROW.START_SEGMENT_ADDRESS):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_START_SEGMENT_ADDR):
                         SegmentAddr = (uint)((hexRow.Payload[0] << 12) + (hexRow.Payload[1] << 4) + (hexRow.Payload[2] << 8) + hexRow.Payload[3]);
                         Log.PrintLog(this, "Start Segment Address(3) -> Set Segment Addr to :" + SegmentAddr.ToString("X08"), LogDetailLevel.LogEverything);
                         break;
-                    case (WICED_HEX_ROW.EXTENDED_LINEAR_ADDRESS):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_EXT_LINEAR_ADDR):
                         // The payload forms the upper 16 bits. Example: 00 50 gives 0x00500000.
                         SegmentAddr = (uint)((hexRow.Payload[0] << 24) + (hexRow.Payload[1] << 16));
                         Log.PrintLog(this, "Extended Linear Address(4) -> Set Segment Addr to :" + SegmentAddr.ToString("X08"), LogDetailLevel.LogEverything);
                         break;
-                    case (WICED_HEX_ROW.START_LINEAR_ADDRESS):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_START_LINEAR_ADDR):
                         SegmentAddr = (uint)((hexRow.Payload[0] << 24) + (hexRow.Payload[1] << 16) + (hexRow.Payload[2] << 8) + hexRow.Payload[3]);
                         Log.PrintLog(this, "Start Linear Address(5) -> Set Segment Addr to :" + SegmentAddr.ToString("X08"), LogDetailLevel.LogEverything);
                         break;
-                    case (WICED_HEX_ROW.DATA_RECORD):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_DATA):
                         // A data row lands at its record address plus the current base set by the
                         // address records above.
                         addr = hexRow.Address + SegmentAddr;
@@ -1236,7 +1236,7 @@ namespace BravoNix
                             return false;                            
                         }
                         break;
-                    case (WICED_HEX_ROW.DATA_TERMINATION):
+                    case (WICED_HEX_ROW.WHEX_ROW_TYPE_END):
                         terminationRowIndex = rowIndex;
                         break;
                     // Unknown row types are only logged. They do not fail the download and still

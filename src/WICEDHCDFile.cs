@@ -81,7 +81,7 @@ namespace BravoNix
         /// Returns the cached instance when the path string matches exactly, so a different
         /// spelling of the same file counts as a new file. Returns null when loading fails.
         /// </summary>
-        public static WICEDHCDFile Load(string fwFileName, bool calcSha256)
+        public static WICEDHCDFile Load(string fwFileName, bool calcSha256 = false)
         {
             lock (LoadedHCDFiles)
             {
@@ -96,6 +96,7 @@ namespace BravoNix
                 if (newFile.LoadFile(fwFileName, calcSha256) != CY_ERROR_SUCCESS)
                     return null;
 
+                LoadedHCDFiles.Add(newFile);
                 return newFile;
             }
         }

@@ -55,7 +55,7 @@ namespace BravoNix
         /// fwFileName or HexContent again. Otherwise it parses HexContent if given, else the file
         /// on disk. Returns null on any load or scan failure. The lock is held for the whole load.
         /// </summary>
-        public static WICEDHexFile Load(String fwFileName, string HexContent, bool calcSha256, bool ScanSS)
+        public static WICEDHexFile Load(String fwFileName, string HexContent = null, bool calcSha256 = false, bool ScanSS = false)
         {
             lock (LoadedHEXFiles)
             {
@@ -79,6 +79,7 @@ namespace BravoNix
                     return null;
                 }
 
+                LoadedHEXFiles.Add(hexFile);
                 return hexFile;
             }
         }
