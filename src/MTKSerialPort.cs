@@ -54,6 +54,15 @@ namespace BravoNix
             }
         }
 
+        /// <summary>
+        /// RTS/CTS flow control.
+        /// </summary>
+        public bool FlowControl
+        {
+            get { return Handshake == Handshake.RequestToSend; }
+            set { Handshake = value ? Handshake.RequestToSend : Handshake.None; }
+        }
+
         public bool OpenIt()
         {
             try
