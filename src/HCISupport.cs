@@ -89,7 +89,8 @@ namespace BravoNix
         }
 
         /// <summary>
-        /// HCI Reset; tried once more for each of Retries when the module doesn't complete it.
+        /// HCI Reset; tried once more for each of Retries when the module doesn't complete it
+        /// within a second. Other events that come first (test statistics) are passed over.
         /// </summary>
         public static bool Reset(MTKSerialPort SPort, LogManager Log, Object Sender, int Retries = 2)
         {
@@ -99,11 +100,13 @@ namespace BravoNix
             {
                 if (!WriteHCICmd(SPort, Log, Sender, Cmd, 20, true))
                     return false;
-                byte[] Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, 4, 1000);
-                if (Evt != null && Evt.Length == Expected.Length)
+                DateTime Deadline = DateTime.Now.AddMilliseconds(1000);
+                byte[] Evt;
+                while ((Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, 4, (int)Math.Max(1, (Deadline - DateTime.Now).TotalMilliseconds))) != null)
                 {
                     // The packet count byte is whatever the module reports.
-                    Expected[3] = Evt[3];
+                    if (Evt.Length == Expected.Length)
+                        Expected[3] = Evt[3];
                     if (MemCmp(Expected, Evt) == 0)
                         return true;
                 }

@@ -24,7 +24,7 @@ namespace BravoNix
         public MTKSerialPort DUTPort;
         public int TestParameterCount;
         public MTKTestResult TestResult = new MTKTestResult();
-        public int TmplSFCSErrCode;
+        public uint TmplSFCSErrCode;
         public bool IsTheFirstTest;
         public bool IsTheLastTestCaseThatNeedRunInAppMode;
         public string CommandResult = "";

@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using BravoNix;
+using BravoNix.Stubs;
+using Xunit;
+
+namespace BravoNix.Tests
+{
+    public class ProgrammerTests : IClassFixture<StandInFixture>
+    {
+        private readonly StandInFixture Fixture;
+
+        public ProgrammerTests(StandInFixture fixture)
+        {
+            Fixture = fixture;
+            foreach (SimulatedModule module in fixture.StandIn.Modules)
+                module.Silent = false;
+            foreach (MTKSerialPort port in fixture.Ports)
+                port.OpenIt();
+            Properties.Settings.Default.DisableCRCVerify = false;
+        }
+
+        private MTKBCMProgrammer Programmer(string family, string board, string file, int dut = 0)
+        {
+            VELLELORDutProperties.SelectDefaultDutProperties(family);
+            ProgBoardParams.SelectDefaultProgrammingBoard(board);
+            return new MTKBCMProgrammer(Fixture.Log, null, Fixture.Ports[dut]) { SelectedHEXFilePath = file };
+        }
+
+        private MTKBCMProgrammer HexProgrammer(int dut = 0)
+        {
+            return Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", FirmwareFileTests.DataFile("app20706.hex"), dut);
+        }
+
+        private byte[] Memory(int dut, uint addr, int len)
+        {
+            return Fixture.StandIn.Modules[dut].ReadMemory(addr, len);
+        }
+
+        [Fact]
+        public void HexFileIsProgrammedWithCRCVerify()
+        {
+            MTKBCMProgrammer programmer = HexProgrammer();
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal("PASS", programmer.TestResult.Result);
+            Assert.Equal(new byte[] { 0x40, 0x06, 0x00, 0x11, 0x22, 0x33 }, Memory(0, 0x00500000, 6));
+            Assert.Equal(Enumerable.Range(0x20, 32).Select(i => (byte)i).ToArray(), Memory(0, 0x00500100, 32));
+        }
+
+        [Fact]
+        public void HexFileIsProgrammedWithDataVerify()
+        {
+            Properties.Settings.Default.DisableCRCVerify = true;
+            MTKBCMProgrammer programmer = HexProgrammer(1);
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal(Enumerable.Range(0x20, 32).Select(i => (byte)i).ToArray(), Memory(1, 0x00500100, 32));
+        }
+
+        [Fact]
+        public void HCDFileIsProgrammed()
+        {
+            string hcd = Path.GetTempFileName();
+            File.WriteAllBytes(hcd, new byte[] { 0x4C, 0xFC, 0x08, 0x00, 0x20, 0x50, 0x00, 9, 8, 7, 6, 0x4E, 0xFC, 0x04, 0x00, 0x20, 0x50, 0x00 });
+            MTKBCMProgrammer programmer = Programmer("CYBT-423028-02", "CYBT-423028-02 ProgKit", hcd);
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal(new byte[] { 9, 8, 7, 6 }, Memory(0, 0x00502000, 4));
+        }
+
+        [Fact]
+        public void NewBDAddressIsProgrammedAndReported()
+        {
+            BDAGenerator.BDAGen.AutoGenRandomBDA = false;
+            BDAGenerator.BDAGen.AutoIncrementBDA = true;
+            BDAGenerator.BDAGen.SetNextBDA(new byte[] { 0x00, 0xA0, 0x50, 0x12, 0x34, 0x56 });
+            MTKBCMProgrammer programmer = HexProgrammer();
+            programmer.GenerateBDA = true;
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal(0x00A050123456UL, programmer.ProgrammedBDA);
+            Assert.Equal(0x00A050123457UL, BDAGenerator.BDAGen.NextBDANum);
+            Assert.Equal(new byte[] { 0x56, 0x34, 0x12, 0x50, 0xA0, 0x00 }, Memory(0, 0x00500003, 6));
+            Assert.Contains("BDA 00:A0:50:12:34:56", programmer.TestResult.Measured);
+        }
+
+        [Fact]
+        public void FailedProgrammingReturnsBDAddressToPool()
+        {
+            BDAGenerator.BDAGen.AutoGenRandomBDA = false;
+            BDAGenerator.BDAGen.AutoIncrementBDA = true;
+            BDAGenerator.BDAGen.SetNextBDA(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x10 });
+            MTKBCMProgrammer programmer = HexProgrammer();
+            programmer.GenerateBDA = true;
+            Fixture.StandIn.Modules[0].Silent = true;
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.Equal(0UL, programmer.ProgrammedBDA);
+            Assert.Equal(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x10 }, BDAGenerator.BDAGen.GenBDA());
+        }
+
+        [Fact]
+        public void MFiIDWithSetupIDIsProgrammed()
+        {
+            MTKBCMProgrammer programmer = HexProgrammer();
+            programmer.GenerateMFID = true;
+            programmer.GenerateSetupID = true;
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.NotEqual(0, programmer.ProgrammedMFID);
+            Assert.Equal(BitConverter.GetBytes(programmer.ProgrammedMFID), Memory(0, 0x005FF000, 4));
+            Assert.Equal(programmer.ProgrammedSetupIDStr, new string(Memory(0, 0x005FF004, 4).Select(b => (char)b).ToArray()));
+            Assert.Contains("MFi-ID " + MFIDGenerator.GetMFIIDText(programmer.ProgrammedMFID) + " Setup-ID " + programmer.ProgrammedSetupIDStr, programmer.TestResult.Measured);
+        }
+
+        [Fact]
+        public void ClosedPortOrBrokenFileFails()
+        {
+            string status = null;
+            MTKBCMProgrammer programmer = HexProgrammer();
+            programmer.OnNumTestStatusUpdate += (index, message) => status = message;
+            Fixture.Ports[0].CloseIt();
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.Equal("FAIL", programmer.TestResult.Result);
+            Assert.Equal("Port not open", status);
+
+            Fixture.Ports[0].OpenIt();
+            programmer.SelectedHEXFilePath = Path.GetTempFileName();
+            File.WriteAllText(programmer.SelectedHEXFilePath, "not a hex file\n");
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.Equal("Down Fail", status);
+
+            programmer.SelectedHEXFilePath = "/nonexistent/app.hex";
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.Equal("App File Fail", status);
+        }
+
+        [Fact]
+        public void ResetNeedsTheHelperBoard()
+        {
+            MTKBCMProgrammer programmer = Programmer("CYBT-343026-01", "UART Adapter Board", "reset");
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            programmer = Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", "RESET");
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+        }
+
+        [Fact]
+        public void TxRxTestPassesAndFailsWhenDUTStopsAnswering()
+        {
+            VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
+            MTKTestBtTxRx test = new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[0], Fixture.Ports[1]) { PacketCount = 20, TestItemsMask = MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39 };
+            Assert.Equal(MTKTestError.NoError, test.RunTest());
+            Assert.Equal("PASS", test.TestResult.Result);
+
+            Fixture.StandIn.Modules[1].Silent = true;
+            Assert.Equal(MTKTestError.TestFailed, test.RunTest());
+            Assert.Equal("FAIL", test.TestResult.Result);
+        }
+    }
+}
