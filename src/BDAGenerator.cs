@@ -61,7 +61,6 @@ namespace BravoNix
             lock (Pool)
             {
                 NextBDANum = ConvertBDA2Num(BDA);
-                Pool.Clear();
             }
         }
 

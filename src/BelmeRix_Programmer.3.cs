@@ -32,7 +32,7 @@ namespace BravoNix
                     // Outside admin mode a board is listed only if its type is PROD or lower
                     // (unless ShowProgKit is set), it is not hidden (unless it is the default),
                     // and it is compatible with the family.
-                    if ((AdminMode) || (((ShowProgKit) || (board.Type <= BoardClass.PROD)) && ((!board.Hidden) || (ProgBoardParams.Default == board)) && (board.IsCompatiableWith(selectedFamily))))
+                    if ((AdminMode) || (((ShowProgKit) || (board.Type <= ProgBoardParams.ProgBoardType.MTKBoard)) && ((!board.Hidden) || (ProgBoardParams.Default == board)) && (board.IsCompatiableWith(selectedFamily))))
                     {
                         ProgBoardComboBox.Items.Add(board);
                         // The default board wins when listed; otherwise the first listed board is

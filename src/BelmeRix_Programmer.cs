@@ -316,6 +316,7 @@ namespace BravoNix
             TempDUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
 
             /**  SerialPortSettingsDialog.OnDUTConnectionStatusChange Event Invocation **/
+            DUTsMenuItem.DropDownItems.Clear();
             for (int i = 0; i < global::BravoNix.Properties.Settings.Default.NumDUTs; i++)
             {
 
@@ -348,6 +349,7 @@ namespace BravoNix
                 DUTItemMenu.Text = (i + 1).ToString() + ": " + (DUTSerialPorts[i].IsOpen ? DUTSerialPorts[i].PortName : "Configure...");
                 DUTItemMenu.Name = "DUT" + i.ToString() + "MenuItem";
                 DUTItemMenu.Click += DUTMenuItem_Click;
+                DUTsMenuItem.DropDownItems.Add(DUTItemMenu);
 
                 TempDUTSerialPortDialog.StopCheckingConnectionStatus();
             }

@@ -12,6 +12,18 @@ namespace BravoNix.Properties
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Sets every setting to its value once: Mono's settings provider saves a setting that
+        /// still holds its default as empty.
+        /// </summary>
+        public Settings()
+        {
+            foreach (global::System.Configuration.SettingsProperty Property in Properties)
+            {
+                this[Property.Name] = this[Property.Name];
+            }
+        }
+
         [global::System.Configuration.UserScopedSetting()]
         [global::System.Configuration.DefaultSettingValue("0")]
         public int AppLaunchTimeOverride
