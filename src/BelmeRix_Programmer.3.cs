@@ -27,17 +27,19 @@ namespace BravoNix
             if ((sender == null) || (AdminMode == false))
             {
                 ProgBoardComboBox.Items.Clear();
+                // Selecting a board below changes the default, so the default is taken first.
+                ProgBoardParams DefaultBoard = ProgBoardParams.Default;
                 foreach (ProgBoardParams board in ProgBoardParams.SupportedBoards)
                 {
                     // Outside admin mode a board is listed only if its type is PROD or lower
                     // (unless ShowProgKit is set), it is not hidden (unless it is the default),
                     // and it is compatible with the family.
-                    if ((AdminMode) || (((ShowProgKit) || (board.Type <= ProgBoardParams.ProgBoardType.MTKBoard)) && ((!board.Hidden) || (ProgBoardParams.Default == board)) && (board.IsCompatiableWith(selectedFamily))))
+                    if ((AdminMode) || (((ShowProgKit) || (board.Type <= ProgBoardParams.ProgBoardType.MTKBoard)) && ((!board.Hidden) || (DefaultBoard == board)) && (board.IsCompatiableWith(selectedFamily))))
                     {
                         ProgBoardComboBox.Items.Add(board);
                         // The default board wins when listed; otherwise the first listed board is
                         // selected, since clearing the items leaves SelectedItem null.
-                        if (ProgBoardParams.Default == board)
+                        if (DefaultBoard == board)
                         {
                             ProgBoardComboBox.SelectedItem = board;
                         }

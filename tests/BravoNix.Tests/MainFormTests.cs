@@ -1,0 +1,238 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BravoNix;
+using BravoNix.Properties;
+using BravoNix.Stubs;
+using Xunit;
+
+namespace BravoNix.Tests
+{
+    /// <summary>
+    /// The main window under Xvfb, with two stand-in DUTs, driven through its handlers.
+    /// </summary>
+    public class MainFormTests : IDisposable
+    {
+        private readonly DeviceStandIn StandIn;
+        private readonly BelmeRix_Programmer Form;
+        private readonly string Temp = Path.Combine(Path.GetTempPath(), "form-" + Path.GetRandomFileName());
+
+        public MainFormTests()
+        {
+            Directory.CreateDirectory(Temp);
+            StandIn = new DeviceStandIn(Path.Combine(Temp, "duts"), 2);
+            StandIn.Start();
+            Settings.Default.NumDUTs = 2;
+            Settings.Default.DUTSerialPort0 = StandIn.PortPath(0) + ",115200";
+            Settings.Default.DUTSerialPort1 = StandIn.PortPath(1) + ",115200";
+            Settings.Default.ProductName = "CYBT-343026-01";
+            Settings.Default.ProgrammingBoard = "CYBT-343026-01 ProgKit";
+            Settings.Default.BDA = "00A050000200";
+            Settings.Default.BDAIncrement = true;
+            Settings.Default.BDARandom = false;
+            Settings.Default.BDAManual = false;
+            Settings.Default.AutoLogTests = true;
+            Settings.Default.AutoLogTestsSetting = "DUT";
+            Settings.Default.CloseSerialDialog = true;
+            foreach (int i in Enumerable.Range(1, 5))
+                Settings.Default["RecentPath" + i] = "Empty";
+            Form = new BelmeRix_Programmer(new BelmeRixProgSplashScreen());
+            Get<LogManager>("Logger").ResultsFolder = Path.Combine(Temp, "results");
+            Form.Show();
+            Pump(() => false, 200);
+        }
+
+        public void Dispose()
+        {
+            Form.Close();
+            StandIn.Stop();
+        }
+
+        private T Get<T>(string Name)
+        {
+            return (T)typeof(BelmeRix_Programmer).GetField(Name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+        }
+
+        private void Set(string Name, object Value)
+        {
+            typeof(BelmeRix_Programmer).GetField(Name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Form, Value);
+        }
+
+        private object Call(string Name, params object[] Args)
+        {
+            return typeof(BelmeRix_Programmer).GetMethod(Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(Form, Args);
+        }
+
+        private static bool Pump(Func<bool> Done, int TimeoutMs)
+        {
+            DateTime Deadline = DateTime.Now.AddMilliseconds(TimeoutMs);
+            while (!Done() && DateTime.Now < Deadline)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return Done();
+        }
+
+        /// <summary>
+        /// Runs Handle on the first visible form of type T that a modal call opens.
+        /// </summary>
+        private static void WhenShown<T>(Action<T> Handle) where T : Form
+        {
+            System.Windows.Forms.Timer Driver = new System.Windows.Forms.Timer() { Interval = 100 };
+            Driver.Tick += (sender, e) =>
+            {
+                T Shown = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (Shown != null)
+                {
+                    Driver.Stop();
+                    Handle(Shown);
+                }
+            };
+            Driver.Start();
+        }
+
+        private string DUTStatus(int DUT)
+        {
+            return (string)Get<DataGridView>("DUTInfoDataGridView").Rows[DUT].Cells["Status"].Value;
+        }
+
+        [Fact]
+        public void BoardListFollowsDeviceFamily()
+        {
+            ComboBox Family = Get<ComboBox>("DevFamilyComboBox");
+            ComboBox Board = Get<ComboBox>("ProgBoardComboBox");
+            // The saved family and board are selected at start-up.
+            Assert.Equal("CYBT-343026-01", Family.SelectedItem);
+            Assert.Equal("CYBT-343026-01 ProgKit", ((ProgBoardParams)Board.SelectedItem).Name);
+            Set("AdminMode", false);
+            Set("ShowProgKit", true);
+            Family.SelectedItem = "CYBT-423028-02";
+            Assert.Equal(VELLELORChipModel.VELLELOR20719, VELLELORDutProperties.Default.ChipModel);
+            Assert.Equal(new[] { "CYBT-423028-02 ProgKit", "UART Adapter Board" }, Board.Items.Cast<ProgBoardParams>().Select(b => b.Name));
+            Assert.Equal("CYBT-423028-02", Settings.Default.ProductName);
+
+            Board.SelectedIndex = 1;
+            Assert.Equal("UART Adapter Board", ProgBoardParams.Default.Name);
+            Assert.Equal("UART Adapter Board", Settings.Default.ProgrammingBoard);
+        }
+
+        [Fact]
+        public void RunProgramsEveryDUTWithBDAddressesResultsAndUploads()
+        {
+            ((SFCS_LOCAL)SFCS.GetSFCS(null)).UploadFile = Path.Combine(Temp, "uploads.csv");
+            Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
+            Get<CheckBox>("GenBDACheckBox").Checked = true;
+            Get<CheckBox>("GenMFIDCheckBox").Checked = true;
+            Assert.Equal("00:A0:50:00:02:00", Get<TextBox>("BDATextBox").Text);
+
+            Get<Button>("RunButton").PerformClick();
+            MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
+            Pump(() => false, 300);
+
+            Assert.Equal("PASS", DUTStatus(0));
+            Assert.Equal("PASS", DUTStatus(1));
+            Assert.Equal(0x00A050000200UL, Engine.DUTBDAs[0]);
+            Assert.Equal(0x00A050000201UL, Engine.DUTBDAs[1]);
+            Assert.NotEqual(0, Engine.DUTMFIDs[1]);
+            Assert.Equal("00:A0:50:00:02:02", Get<TextBox>("BDATextBox").Text);
+            Assert.Equal(new byte[] { 0x01, 0x02, 0x00, 0x50, 0xA0, 0x00 }, StandIn.Modules[1].ReadMemory(0x00500003, 6));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(Temp, "results"), "PASS_DUT#*_Results_*.csv").Length);
+            string[] Uploads = File.ReadAllLines(Path.Combine(Temp, "uploads.csv"));
+            Assert.Equal(2, Uploads.Length);
+            Assert.Contains(",MTK,2,0,PASS,", Uploads[1]);
+            Assert.EndsWith(" " + Engine.DUTSetupIDs[1] + " 00:A0:50:00:02:01", Uploads[1]);
+        }
+
+        [Fact]
+        public void DUTSerialPortIsSetFromTheGrid()
+        {
+            DataGridView Grid = Get<DataGridView>("DUTInfoDataGridView");
+            Assert.Equal(StandIn.PortPath(0), Grid["Serial Port", 0].Value);
+            WhenShown<SerialPortSettingsDialog>(Dialog =>
+            {
+                Dialog.Controls.OfType<ComboBox>().First().Text = StandIn.PortPath(1);
+                Dialog.Controls.OfType<Button>().First(b => b.Text == "&Connect").PerformClick();
+            });
+            Call("DUTInfoDataGridView_CellClick", Grid, new DataGridViewCellEventArgs(Grid.Columns["Serial Port"].Index, 0));
+            Assert.Equal(StandIn.PortPath(1), Grid["Serial Port", 0].Value);
+            Assert.Equal(StandIn.PortPath(1) + ",115200", Settings.Default.DUTSerialPort0);
+        }
+
+        [Fact]
+        public void ProgramIsSavedClosedAndOpenedFromRecentAndByDrop()
+        {
+            string File1 = Path.Combine(Temp, "program.xml");
+            MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
+            Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
+            Saver.SaveTestProgram(File1);
+            MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+
+            Call("LoadTest", true, File1);
+            Assert.Equal(File1, Engine.FullFileName);
+            Get<CheckBox>("GenBDACheckBox").Checked = true;
+            Assert.True((bool)Call("SaveTest", false));
+            Assert.Contains("<Parameter Name=\"ProgramBDA\">True</Parameter>", File.ReadAllText(File1));
+
+            Call("CloseTestProgram");
+            Assert.False(Engine.IsFileLoaded);
+            Assert.Equal("", Get<TextBox>("HexFilePathTextBox").Text);
+            ToolStripMenuItem Recent = Get<ToolStripMenuItem>("RecentFile1");
+            Assert.Equal(File1, Recent.Text);
+            Recent.PerformClick();
+            Assert.Equal(File1, Engine.FullFileName);
+            Assert.True(Get<CheckBox>("GenBDACheckBox").Checked);
+
+            Call("CloseTestProgram");
+            DataObject Drop = new DataObject(DataFormats.FileDrop, new[] { File1 });
+            Call("TestProgramGridView_DragDrop", null, new DragEventArgs(Drop, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+            Assert.True(Engine.IsFileLoaded);
+            Assert.Equal(FirmwareFileTests.DataFile("app20706.hex"), Get<TextBox>("HexFilePathTextBox").Text);
+        }
+
+        [Fact]
+        public void SupervisorModeIsEnteredAndLeft()
+        {
+            ToolStripMenuItem Supervisor = Get<ToolStripMenuItem>("SupervisorModeMenuItem");
+            Supervisor.PerformClick();
+            Assert.True(Get<MTKTestManager>("MTKTestProgram").SupervisorMode);
+            Assert.Equal("Supervisor", Get<ToolStripStatusLabel>("ApplicationMode").Text);
+            Assert.True(Get<ToolStripMenuItem>("PreferencesMenuItem").Enabled);
+            Supervisor.PerformClick();
+            Assert.False(Get<MTKTestManager>("MTKTestProgram").SupervisorMode);
+            Assert.Equal("Tester", Get<ToolStripStatusLabel>("ApplicationMode").Text);
+            Assert.False(Get<ToolStripMenuItem>("PreferencesMenuItem").Enabled);
+        }
+
+        [Fact]
+        public void PreferenceChangeRebuildsDUTTable()
+        {
+            WhenShown<PreferencesDialog>(Dialog =>
+            {
+                Control.ControlCollection Controls = Dialog.Controls;
+                Controls.OfType<NumericUpDown>().First().Value = 1;
+                Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            Get<ToolStripMenuItem>("PreferencesMenuItem").PerformClick();
+            Assert.Equal(1, Settings.Default.NumDUTs);
+            Assert.Equal(1, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
+        }
+
+        [Fact]
+        public void AboutShowsTheVersion()
+        {
+            string Shown = null;
+            WhenShown<AboutProgrammerDialog>(Dialog =>
+            {
+                Shown = string.Join(" ", Dialog.Controls.OfType<Label>().Select(l => l.Text));
+                Dialog.Close();
+            });
+            Call("AboutMenuItem_Click", null, EventArgs.Empty);
+            Assert.Contains(typeof(BelmeRix_Programmer).Assembly.GetName().Version.ToString(), Shown);
+        }
+    }
+}
