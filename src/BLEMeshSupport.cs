@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace BravoNix
 {
@@ -13,11 +12,7 @@ namespace BravoNix
 
         public static string DumpBytes(byte[] bytes)
         {
-            if (bytes == null) return "";
-            StringBuilder sb = new StringBuilder();
-            foreach (byte b in bytes)
-                sb.Append(b.ToString("X02")).Append(' ');
-            return sb.ToString().TrimEnd(' ');
+            return (bytes == null) ? "" : WICEDHCDFile.FormatString(bytes);
         }
 
         /// <summary>

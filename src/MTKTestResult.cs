@@ -13,11 +13,6 @@ namespace BravoNix
         public string Result = "N/A";
         public string PassCriterion = "N/A";
         public string Measured = "N/A";
-
-        public override string ToString()
-        {
-            return TestName + ", " + Result + ", " + PassCriterion + ", " + Measured;
-        }
     }
 
     /// <summary>
