@@ -111,7 +111,8 @@ namespace BravoNix
                         return true;
                 }
             }
-            Log.PrintLog(Sender, "HCI Reset failed on " + SPort.PortName, LogDetailLevel.LogRelevant);
+            // Callers report the failure in their own terms; the connection check polls with it.
+            Log.PrintLog(Sender, "HCI Reset failed on " + SPort.PortName, LogDetailLevel.LogEverything);
             return false;
         }
 

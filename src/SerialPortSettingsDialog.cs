@@ -169,20 +169,7 @@ namespace BravoNix
                 return "DISCONNECTED";
             if (!(CheckDUTPresence && AutoVerifyON))
                 return "CONNECTED";
-            // HCI Reset, read back as HCISupport.Reset does, but without its failure messages, which
-            // would be logged every second while no module is attached or the adapter is gone.
-            byte[] Cmd = { 0x01, 0x03, 0x0C, 0x00 };
-            try
-            {
-                SPort.DiscardInBuffer();
-                SPort.Write(Cmd, 0, Cmd.Length);
-            }
-            catch (Exception)
-            {
-                return "DISCONNECTED";
-            }
-            byte[] Evt = HCISupport.ReadAPacketUntilTimeout(SPort, Log, this, 4, 1000);
-            bool Answered = Evt != null && Evt.Length == 7 && Evt[1] == 0x0E && Evt[4] == 0x03 && Evt[5] == 0x0C && Evt[6] == 0x00;
+            bool Answered = HCISupport.Reset(SPort, Log, this, 0);
             return Answered ? "CONNECTED" : "DISCONNECTED";
         }
 
