@@ -399,6 +399,7 @@ namespace BravoNix
             LoadTestMenuItem.Enabled = true;
             CloseTestProgramMenuItem.Enabled = true;
             RecentMenuItem.Enabled = true;
+            ExitMenuItem.Enabled = true;
             if (SupervisorModeMenuItem.Checked)
             {
                 NewTestProgramMenuItem.Enabled = true;
@@ -407,10 +408,18 @@ namespace BravoNix
                 TestProgramMenuItem.Enabled = true;
                 PreferencesMenuItem.Enabled = true;
             }
+            else if (!MTKTestProgram.IsFileLoaded)
+            {
+                // As in tester mode before the run: a pause turned these off.
+                SaveTestMenuItem.Enabled = true;
+                SaveTestProgramAsMenuItem.Enabled = true;
+                TestProgramMenuItem.Enabled = true;
+            }
 
             // After a stop, programming buttons are disabled and port selection and DUT ID editing
             // are enabled again for each DUT row.
-            for (int i = 0; i < Properties.Settings.Default.NumDUTs; i++)
+            // The table may still have the rows of a NumDUTs change deferred until the stop.
+            for (int i = 0; i < DUTInfoDataGridView.Rows.Count; i++)
             {
                 ((DataGridViewDisableButtonCell)DUTInfoDataGridView[DUTGridColName_Prog, i]).Enabled = false;
                 ((DataGridViewDisableButtonCell)DUTInfoDataGridView[DUTGridColName_Port, i]).Enabled = true;
@@ -467,6 +476,12 @@ namespace BravoNix
             {
                 // Upload errors are shown rather than rethrown into the test manager's stop event.
                 MessageBox.Show("shopfloor error" + ee.Message);
+            }
+            // The DUT table change that PreferencesMenuItem_Click deferred until the tests stop.
+            if (UpdateTestInfo)
+            {
+                UpdateTestInfo = false;
+                Invoke(new MethodInvoker(SetupDUTRelated));
             }
         }
 

@@ -213,7 +213,7 @@ namespace BravoNix
             this.TestProgramGridView.ReadOnly = true;
             this.TestProgramGridView.DragEnter += this.TestProgramGridView_DragEnter;
             this.TestProgramGridView.DragDrop += this.TestProgramGridView_DragDrop;
-            this.TestProgramGridView.CellDoubleClick += (sender, e) => { if (e.RowIndex >= 0) this.EditTestProgram(e.RowIndex); };
+            this.TestProgramGridView.CellDoubleClick += (sender, e) => { if (e.RowIndex >= 0 && this.EditMenuItem.Enabled && this.TestProgramMenuItem.Enabled) this.EditTestProgram(e.RowIndex); };
             this.LogTextBox = new System.Windows.Forms.TextBox()
             {
                 Dock = System.Windows.Forms.DockStyle.Fill, Multiline = true, ReadOnly = true,

@@ -116,7 +116,16 @@ namespace BravoNix
             GenRandomBDACheckBox.Checked = Settings.Default.BDARandom;
             AutoIncrementBDACheckBox.Checked = Settings.Default.BDAIncrement;
             InitializeRecentlyOpened();
+            VELLELORDutProperties.OnDefaultDutPropertyChange += VELLELORDutProperties_OnDefaultDutPropertyChange;
             SplashScreen.LoadStatus = 100;
+        }
+
+        /// <summary>
+        /// A new device family sets the programming options as at start for that family.
+        /// </summary>
+        private void VELLELORDutProperties_OnDefaultDutPropertyChange()
+        {
+            RefreshGUIByTestItem(null);
         }
 
         private void AppendLog(string Line)
@@ -273,6 +282,8 @@ namespace BravoNix
             if (MTKTestProgram.TestProgramStatus == TestProgramState.Paused || MTKTestProgram.TestProgramStatus == TestProgramState.Pausing)
             {
                 MTKTestProgram.ResumeTestProgram();
+                FileMenuItem.Enabled = false;
+                EditMenuItem.Enabled = false;
                 PauseButton.Enabled = true;
                 ApplicationStatus.Text = "Running...";
                 return;
@@ -306,6 +317,13 @@ namespace BravoNix
             PauseButton.Enabled = false;
             RunButton.Enabled = true;
             ApplicationStatus.Text = "Paused";
+            // While paused only Supervisor Mode, and what SupervisoryMode allows when paused.
+            FileMenuItem.Enabled = true;
+            EditMenuItem.Enabled = true;
+            foreach (ToolStripItem Item in FileMenuItem.DropDownItems.Cast<ToolStripItem>().Concat(EditMenuItem.DropDownItems.Cast<ToolStripItem>()))
+                Item.Enabled = (Item == SupervisorModeMenuItem);
+            if (SupervisorModeMenuItem.Checked)
+                SupervisoryMode(true);
         }
 
         private void StopButton_Click(object sender, EventArgs e)

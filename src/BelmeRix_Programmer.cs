@@ -780,6 +780,7 @@ namespace BravoNix
         {
             MTKSerialPortDialog.FindAndConnectPortByName(global::BravoNix.Properties.Settings.Default.MTKSerialPort);
             LoadDefaultProgram();
+            SupervisoryMode(false);
             ShowComponentsByRunAs(AdminMode);
             SetupDUTRelated();
 
@@ -794,6 +795,7 @@ namespace BravoNix
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             Logger.PrintLog(this, "Cleaning Up...", LogDetailLevel.LogRelevant);
+            VELLELORDutProperties.OnDefaultDutPropertyChange -= VELLELORDutProperties_OnDefaultDutPropertyChange;
 
             if (TestThread != null)
             {

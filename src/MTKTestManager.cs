@@ -88,7 +88,11 @@ namespace BravoNix
             NumDUTs = Math.Min(NumDUTs, MaxDUTs);
             StopRequested = false;
             TestProgramStatus = TestProgramState.Running;
-            ClearTestResults(true);
+            // With one result file per session, the results of earlier runs stay for that file.
+            if (Properties.Settings.Default.AutoLogTestsSetting == "session")
+                ClearOverallResults();
+            else
+                ClearTestResults(true);
             Log.PrintLog(this, "Running test program on " + NumDUTs.ToString() + " DUT(s).", LogDetailLevel.LogRelevant);
 
             for (CurrentDUT = 0; CurrentDUT < NumDUTs && !StopRequested; CurrentDUT++)
@@ -100,9 +104,10 @@ namespace BravoNix
                     Log.PrintLog(this, "Ignoring DUT#" + (CurrentDUT + 1).ToString() + ": its port is not open.", LogDetailLevel.LogRelevant);
                     DUTOverallTestErrors[CurrentDUT] = MTKTestError.IgnoringDUT;
                 }
-                else
+                else if (!RunTestsOnDUT())
                 {
-                    RunTestsOnDUT();
+                    // A DUT that a stop cut short has no overall result.
+                    break;
                 }
                 if (OnCurrentIterationComplete != null)
                     OnCurrentIterationComplete(CurrentDUT);
@@ -114,12 +119,15 @@ namespace BravoNix
                 OnTestStopped();
         }
 
-        private void RunTestsOnDUT()
+        /// <summary>
+        /// Runs the tests on the current DUT; false when a stop ended it before all had run.
+        /// </summary>
+        private bool RunTestsOnDUT()
         {
             for (CurrentTestIndex = 0; CurrentTestIndex < TestProgram.Count; CurrentTestIndex++)
             {
                 if (!WaitWhilePaused())
-                    return;
+                    return false;
                 MTKTest Test = TestProgram[CurrentTestIndex];
                 Test.DUTPort = DUTPort;
                 Test.NumTestIndex = CurrentDUT;
@@ -128,7 +136,18 @@ namespace BravoNix
                 if (OnNextTest != null)
                     OnNextTest(CurrentTestIndex);
 
-                MTKTestError Error = Test.RunTest();
+                MTKTestError Error;
+                try
+                {
+                    Error = Test.RunTest();
+                }
+                catch (Exception ex)
+                {
+                    // A test that throws fails this DUT like any other failing test.
+                    Log.PrintLog(this, Test.ToString() + " on DUT#" + (CurrentDUT + 1).ToString() + " failed: " + ex.Message, LogDetailLevel.LogRelevant);
+                    Test.TestResult.Result = "FAIL";
+                    Error = MTKTestError.TestFailed;
+                }
                 Test.TestResult.DUTNumber = CurrentDUT + 1;
                 DUTResults[CurrentDUT].Add(Test.TestResult);
                 MTKTestProgramAll ProgAll = Test as MTKTestProgramAll;
@@ -149,9 +168,10 @@ namespace BravoNix
                     DUTOverallSFCSErrCode[CurrentDUT] = Test.TmplSFCSErrCode;
                     if (OnOverallFail != null)
                         OnOverallFail();
-                    return;
+                    return true;
                 }
             }
+            return true;
         }
 
         private bool WaitWhilePaused()
@@ -206,17 +226,21 @@ namespace BravoNix
         public void ClearTestResults(bool ClearAll)
         {
             for (int i = 0; i < MaxDUTs; i++)
-            {
                 DUTResults[i] = new List<MTKTestResult>();
-                if (ClearAll)
-                {
-                    DUTOverallTestErrors[i] = MTKTestError.NoError;
-                    DUTOverallSFCSErrCode[i] = 0;
-                    DUTMFIDs[i] = 0;
-                    DUTSetupIDs[i] = null;
-                    DUTTokenIDs[i] = null;
-                    DUTBDAs[i] = 0;
-                }
+            if (ClearAll)
+                ClearOverallResults();
+        }
+
+        private void ClearOverallResults()
+        {
+            for (int i = 0; i < MaxDUTs; i++)
+            {
+                DUTOverallTestErrors[i] = MTKTestError.NoError;
+                DUTOverallSFCSErrCode[i] = 0;
+                DUTMFIDs[i] = 0;
+                DUTSetupIDs[i] = null;
+                DUTTokenIDs[i] = null;
+                DUTBDAs[i] = 0;
             }
         }
 

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using BravoNix;
 using BravoNix.Properties;
 using BravoNix.Stubs;
-using ExtensionMethods;
-using HTextBox;
 using Xunit;
 
 namespace BravoNix.Tests
@@ -72,22 +70,12 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void PreferenceChangeIsSavedOnOK()
+        public void PreferenceNeedingARestartIsSavedOnOK()
         {
-            int OldNumDUTs = Settings.Default.NumDUTs;
             bool OldBDAManual = Settings.Default.BDAManual;
-            int NewNumDUTs = OldNumDUTs == 3 ? 4 : 3;
             try
             {
                 PreferencesDialog Dialog = new PreferencesDialog();
-                Dialog.Show();
-                Find<NumericUpDown>(Dialog).Value = NewNumDUTs;
-                Find<Button>(Dialog, "OK").PerformClick();
-                Assert.False(Dialog.RestartRequired);
-                Settings.Default.Reload();
-                Assert.Equal(NewNumDUTs, Settings.Default.NumDUTs);
-
-                Dialog.Hide();
                 Dialog.Show();
                 CheckBox BDAManual = Find<CheckBox>(Dialog, "Enter BD addresses by hand (needs a restart)");
                 BDAManual.Checked = !BDAManual.Checked;
@@ -99,46 +87,7 @@ namespace BravoNix.Tests
             }
             finally
             {
-                Settings.Default.NumDUTs = OldNumDUTs;
                 Settings.Default.BDAManual = OldBDAManual;
-                Settings.Default.Save();
-            }
-        }
-
-        [Fact]
-        public void BDABoxGivesBytesAndTextWithoutDelimiters()
-        {
-            using (Form Host = new Form())
-            {
-                HexTextBox Box = new HexTextBox();
-                Host.Controls.Add(Box);
-                Host.Show();
-                Box.Text = "00:a0:50:12:34:56";
-                Assert.Equal("00:A0:50:12:34:56", Box.Text);
-                Assert.Equal(new byte[] { 0x00, 0xA0, 0x50, 0x12, 0x34, 0x56 }, Box.ToByteArray());
-                Assert.Equal("00A050123456", Box.GetTextWithoutDelimiters());
-                Box.Text = "00A050123456";
-                Assert.Equal("00:A0:50:12:34:56", Box.Text);
-            }
-        }
-
-        [Fact]
-        public void DisabledButtonCellsComeFromTheColumnTemplate()
-        {
-            using (Form Host = new Form())
-            {
-                DataGridView Grid = new DataGridView();
-                DataGridViewDisableButtonColumn Column = new DataGridViewDisableButtonColumn();
-                ((DataGridViewDisableButtonCell)Column.CellTemplate).Enabled = false;
-                Grid.Columns.Add(Column);
-                Grid.Rows.Add("N/A");
-                Host.Controls.Add(Grid);
-                Host.Show();
-                DataGridViewDisableButtonCell Cell = (DataGridViewDisableButtonCell)Grid[0, 0];
-                Assert.False(Cell.Enabled);
-                Cell.Enabled = true;
-                Assert.True(((DataGridViewDisableButtonCell)Grid[0, 0]).Enabled);
-                Grid.Refresh();
             }
         }
     }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using BravoNix;
 using Xunit;
@@ -21,6 +23,7 @@ namespace BravoNix.Tests
             BDAGenerator.BDAGen.AutoGenRandomBDA = false;
             BDAGenerator.BDAGen.AutoIncrementBDA = true;
             BDAGenerator.BDAGen.SetNextBDA(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x01, 0x00 });
+            Properties.Settings.Default.AutoLogTestsSetting = "DUT";
 
             // As the main form does: the default program's single item, and each DUT's port
             // handed over when its iteration starts.
@@ -34,22 +37,53 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void DefaultProgramProgramsEveryDUT()
+        public void TxRxItemRunsBetweenTheDUTAndTheHostPort()
         {
-            Dictionary<int, string> status = new Dictionary<int, string>();
-            ((MTKTestProgramAll)Manager.TestProgram[0]).OnNumTestStatusUpdate += (index, message) => status[index] = message;
-            Manager.RunTestProgram(2);
-
-            Assert.Equal(new[] { "DUT0", "test0", "complete", "done0", "DUT1", "test0", "complete", "done1", "stopped" }, Events);
-            Assert.Equal(TestProgramState.Stopped, Manager.TestProgramStatus);
+            Manager.TestProgram.Add(new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[1], null) { PacketCount = 20, TestItemsMask = MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39 });
+            Manager.RunTestProgram(1);
+            Assert.Equal(new[] { "DUT0", "test0", "complete", "test1", "complete", "done0", "stopped" }, Events);
             Assert.Equal(MTKTestError.NoError, Manager.DUTOverallTestErrors[0]);
+            Assert.Equal(new[] { "PASS", "PASS" }, Manager.CollectTestResults(0).Select(r => r.Result));
+        }
+
+        [Fact]
+        public void ThrowingTestFailsItsDUTAndTheRunGoesOn()
+        {
+            // A Tx/Rx item with no channel divides by zero.
+            Manager.TestProgram[0] = new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[1], null) { TestItemsMask = 0 };
+            List<string> Lines = new List<string>();
+            int OverallFails = 0;
+            Fixture.Log.OnLogPrint += Lines.Add;
+            Manager.OnOverallFail += () => OverallFails++;
+            try
+            {
+                Manager.RunTestProgram(2);
+            }
+            finally
+            {
+                Fixture.Log.OnLogPrint -= Lines.Add;
+            }
+            Assert.Equal(new[] { "DUT0", "test0", "complete", "done0", "DUT1", "test0", "complete", "done1", "stopped" }, Events);
+            Assert.Equal(MTKTestError.TestFailed, Manager.DUTOverallTestErrors[1]);
+            Assert.Equal(2, OverallFails);
+            Assert.Equal("FAIL", Manager.CollectTestResults(1).Single().Result);
+            Assert.Contains(Lines, l => l.Contains("DUT#2 failed: " + new DivideByZeroException().Message));
+        }
+
+        [Fact]
+        public void SessionLoggingKeepsTheResultsOfEveryRun()
+        {
+            Properties.Settings.Default.AutoLogTestsSetting = "session";
+            Fixture.Ports[1].CloseIt();
+            Manager.RunTestProgram(2);
+            Fixture.Ports[1].OpenIt();
+            Manager.RunTestProgram(2);
+            Assert.Equal(4, Manager.CollectTestResults(-1).Count);
+            Assert.Equal(new[] { "FAIL", "PASS" }, Manager.CollectTestResults(1).Select(r => r.Result));
             Assert.Equal(MTKTestError.NoError, Manager.DUTOverallTestErrors[1]);
-            Assert.Equal(0x00A050000100UL, Manager.DUTBDAs[0]);
-            Assert.Equal(0x00A050000101UL, Manager.DUTBDAs[1]);
-            Assert.Equal("PASS", status[0]);
-            Assert.Equal("PASS", status[1]);
-            List<MTKTestResult> results = Manager.CollectTestResults(1);
-            Assert.Equal(2, Assert.Single(results).DUTNumber);
+
+            Properties.Settings.Default.AutoLogTestsSetting = "'Run' cycle";
+            Manager.RunTestProgram(2);
             Assert.Equal(2, Manager.CollectTestResults(-1).Count);
         }
 
@@ -74,23 +108,26 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void StopAndPauseTakeEffectBetweenTests()
+        public void StopWhilePausedLeavesTheWaitingDUTWithoutResult()
         {
             Manager.OnTestComplete += () =>
             {
                 if (Manager.CurrentDUT == 0)
                     Manager.PauseTestProgram();
             };
-            Thread run = new Thread(() => Manager.RunTestProgram(2));
+            Thread run = new Thread(() => Manager.RunTestProgram(3)) { IsBackground = true };
             run.Start();
-            while (Manager.TestProgramStatus != TestProgramState.Paused)
+            DateTime Deadline = DateTime.Now.AddSeconds(30);
+            while (Manager.TestProgramStatus != TestProgramState.Paused && DateTime.Now < Deadline)
                 Thread.Sleep(20);
+            Assert.Equal(TestProgramState.Paused, Manager.TestProgramStatus);
             Assert.Equal(new[] { "DUT0", "test0", "complete", "done0", "DUT1" }, Events);
             Manager.StopTestProgram();
-            run.Join();
+            Assert.True(run.Join(5000));
             Assert.Equal(TestProgramState.Stopped, Manager.TestProgramStatus);
-            Assert.Equal(new[] { "DUT0", "test0", "complete", "done0", "DUT1", "done1", "stopped" }, Events);
+            Assert.Equal(new[] { "DUT0", "test0", "complete", "done0", "DUT1", "stopped" }, Events);
             Assert.Equal(1, Manager.CurrentDUT);
+            Assert.Empty(Manager.CollectTestResults(1));
         }
     }
 }

@@ -80,7 +80,7 @@ namespace BravoNix.Tests
         /// <summary>
         /// Runs Handle on the first visible form of type T that a modal call opens.
         /// </summary>
-        private static void WhenShown<T>(Action<T> Handle) where T : Form
+        private static System.Windows.Forms.Timer WhenShown<T>(Action<T> Handle) where T : Form
         {
             System.Windows.Forms.Timer Driver = new System.Windows.Forms.Timer() { Interval = 100 };
             Driver.Tick += (sender, e) =>
@@ -93,6 +93,46 @@ namespace BravoNix.Tests
                 }
             };
             Driver.Start();
+            return Driver;
+        }
+
+        /// <summary>
+        /// Answers the next message boxes with the buttons named, in turn.
+        /// </summary>
+        private static void AnswerMessageBoxes(params string[] Buttons)
+        {
+            int Next = 0;
+            System.Windows.Forms.Timer Driver = new System.Windows.Forms.Timer() { Interval = 100 };
+            Driver.Tick += (sender, e) =>
+            {
+                Form Box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+                if (Box == null)
+                    return;
+                string Answer = Buttons[Next++];
+                if (Next == Buttons.Length)
+                    Driver.Stop();
+                Box.Controls.OfType<Button>().First(b => b.Text == Answer).PerformClick();
+            };
+            Driver.Start();
+        }
+
+        /// <summary>
+        /// Whether a double-click on the test program grid opens the test program editor.
+        /// </summary>
+        private bool DoubleClickOpensEditor()
+        {
+            bool Opened = false;
+            System.Windows.Forms.Timer Driver = WhenShown<TestProgramDialog>(Dialog => { Opened = true; Dialog.Close(); });
+            typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Get<DataGridView>("TestProgramGridView"), new object[] { new DataGridViewCellEventArgs(1, 0) });
+            Driver.Stop();
+            return Opened;
+        }
+
+        private ToolStripItem[] FileAndEditItems()
+        {
+            return Get<ToolStripMenuItem>("FileMenuItem").DropDownItems.Cast<ToolStripItem>()
+                .Concat(Get<ToolStripMenuItem>("EditMenuItem").DropDownItems.Cast<ToolStripItem>()).ToArray();
         }
 
         private string DUTStatus(int DUT)
@@ -101,23 +141,47 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void BoardListFollowsDeviceFamily()
+        public void BoardListFollowsDeviceFamilyAndAdminMode()
         {
             ComboBox Family = Get<ComboBox>("DevFamilyComboBox");
             ComboBox Board = Get<ComboBox>("ProgBoardComboBox");
-            // The saved family and board are selected at start-up.
+            // The saved family and board are selected at start-up; run as root, the program is in
+            // admin mode and lists every board.
+            Assert.True(Get<bool>("AdminMode"));
             Assert.Equal("CYBT-343026-01", Family.SelectedItem);
             Assert.Equal("CYBT-343026-01 ProgKit", ((ProgBoardParams)Board.SelectedItem).Name);
+            Assert.Equal(ProgBoardParams.SupportedBoards.Length, Board.Items.Count);
+
+            // A user who is not an administrator gets the boards up to the MTK board that fit.
             Set("AdminMode", false);
-            Set("ShowProgKit", true);
             Family.SelectedItem = "CYBT-423028-02";
             Assert.Equal(VELLELORChipModel.VELLELOR20719, VELLELORDutProperties.Default.ChipModel);
-            Assert.Equal(new[] { "CYBT-423028-02 ProgKit", "UART Adapter Board" }, Board.Items.Cast<ProgBoardParams>().Select(b => b.Name));
+            Assert.Equal(new[] { "UART Adapter Board" }, Board.Items.Cast<ProgBoardParams>().Select(b => b.Name));
             Assert.Equal("CYBT-423028-02", Settings.Default.ProductName);
-
-            Board.SelectedIndex = 1;
-            Assert.Equal("UART Adapter Board", ProgBoardParams.Default.Name);
             Assert.Equal("UART Adapter Board", Settings.Default.ProgrammingBoard);
+        }
+
+        [Fact]
+        public void FamilyChangeSetsTheOptionsAsAtStart()
+        {
+            ComboBox Family = Get<ComboBox>("DevFamilyComboBox");
+            Family.SelectedItem = "CYBT-423028-02";
+            Assert.False(Get<CheckBox>("VerifyCheckBox").Enabled);
+            Assert.False(Get<GroupBox>("ProgBDAGroupBox").Enabled);
+            Family.SelectedItem = "CYBT-343026-01";
+            Assert.True(Get<CheckBox>("VerifyCheckBox").Enabled);
+            Assert.True(Get<GroupBox>("ProgBDAGroupBox").Enabled);
+        }
+
+        [Fact]
+        public void TestGridOpensTheEditorOnlyWhenEditTestProgramIsUsable()
+        {
+            Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
+            Get<Button>("RunButton").PerformClick();
+            Assert.False(DoubleClickOpensEditor());
+            MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
+            Assert.True(DoubleClickOpensEditor());
         }
 
         [Fact]
@@ -195,8 +259,11 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void SupervisorModeIsEnteredAndLeft()
+        public void StartsInTesterModeAndSupervisorModeIsEnteredAndLeft()
         {
+            Assert.Equal("Tester (Admin)", Get<ToolStripStatusLabel>("ApplicationMode").Text);
+            Assert.False(Get<ToolStripMenuItem>("PreferencesMenuItem").Enabled);
+            Assert.False(Get<ToolStripMenuItem>("NewTestProgramMenuItem").Enabled);
             ToolStripMenuItem Supervisor = Get<ToolStripMenuItem>("SupervisorModeMenuItem");
             Supervisor.PerformClick();
             Assert.True(Get<MTKTestManager>("MTKTestProgram").SupervisorMode);
@@ -209,8 +276,48 @@ namespace BravoNix.Tests
         }
 
         [Fact]
+        public void PausedRunAllowsOnlySupervisorChangesAndStopPassesNoDUTThatDidNotRun()
+        {
+            ((SFCS_LOCAL)SFCS.GetSFCS(null)).UploadFile = Path.Combine(Temp, "uploads.csv");
+            Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
+            MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+            Get<Button>("RunButton").PerformClick();
+            Assert.False(Get<ToolStripMenuItem>("EditMenuItem").Enabled);
+            // The run waits for the window before DUT 1's first test, so the pause comes first.
+            Get<Button>("PauseButton").PerformClick();
+            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Paused, 10000));
+            Assert.Equal("Testing...", DUTStatus(0));
+            Assert.Equal("Queued", DUTStatus(1));
+            Assert.False(((DataGridViewDisableButtonCell)Get<DataGridView>("DUTInfoDataGridView")["Serial Port", 1]).Enabled);
+
+            Assert.True(Get<ToolStripMenuItem>("EditMenuItem").Enabled);
+            Assert.Equal(new[] { "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
+            Get<ToolStripMenuItem>("SupervisorModeMenuItem").PerformClick();
+            Assert.True(Get<ToolStripMenuItem>("PreferencesMenuItem").Enabled);
+            Assert.False(Get<ToolStripMenuItem>("TestProgramMenuItem").Enabled);
+
+            // One DUT fewer, declined while paused: the table is rebuilt once the tests stop.
+            WhenShown<PreferencesDialog>(Dialog =>
+            {
+                Dialog.Controls.OfType<NumericUpDown>().First().Value = 1;
+                AnswerMessageBoxes("Cancel", "OK");
+                Dialog.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            Get<ToolStripMenuItem>("PreferencesMenuItem").PerformClick();
+            Assert.Equal(2, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
+            Get<Button>("StopButton").PerformClick();
+            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 10000));
+            Pump(() => Get<DataGridView>("DUTInfoDataGridView").Rows.Count == 1, 2000);
+            Assert.Equal(1, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
+            string[] Uploads = File.ReadAllLines(Path.Combine(Temp, "uploads.csv"));
+            Assert.Contains(",MTK,1,65535,Testing...,NONE", Uploads[0]);
+            Assert.Contains(",MTK,2,65535,Queued,NONE", Uploads[1]);
+        }
+
+        [Fact]
         public void PreferenceChangeRebuildsDUTTable()
         {
+            Get<ToolStripMenuItem>("SupervisorModeMenuItem").PerformClick();
             WhenShown<PreferencesDialog>(Dialog =>
             {
                 Control.ControlCollection Controls = Dialog.Controls;
