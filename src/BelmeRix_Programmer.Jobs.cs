@@ -117,6 +117,8 @@ namespace BravoNix
             AutoIncrementBDACheckBox.Checked = Settings.Default.BDAIncrement;
             InitializeRecentlyOpened();
             VELLELORDutProperties.OnDefaultDutPropertyChange += VELLELORDutProperties_OnDefaultDutPropertyChange;
+            FileMenuItem.DropDownOpening += FileOrEditMenuItem_DropDownOpening;
+            EditMenuItem.DropDownOpening += FileOrEditMenuItem_DropDownOpening;
             SplashScreen.LoadStatus = 100;
         }
 
@@ -317,9 +319,19 @@ namespace BravoNix
             PauseButton.Enabled = false;
             RunButton.Enabled = true;
             ApplicationStatus.Text = "Paused";
-            // While paused only Supervisor Mode, and what SupervisoryMode allows when paused.
             FileMenuItem.Enabled = true;
             EditMenuItem.Enabled = true;
+            FileOrEditMenuItem_DropDownOpening(sender, e);
+        }
+
+        /// <summary>
+        /// While a run is paused the File and Edit menus offer only Supervisor Mode, and what
+        /// SupervisoryMode allows once the run has paused.
+        /// </summary>
+        private void FileOrEditMenuItem_DropDownOpening(object sender, EventArgs e)
+        {
+            if (MTKTestProgram.TestProgramStatus == TestProgramState.Stopped)
+                return;
             foreach (ToolStripItem Item in FileMenuItem.DropDownItems.Cast<ToolStripItem>().Concat(EditMenuItem.DropDownItems.Cast<ToolStripItem>()))
                 Item.Enabled = (Item == SupervisorModeMenuItem);
             if (SupervisorModeMenuItem.Checked)

@@ -284,17 +284,20 @@ namespace BravoNix.Tests
             Get<Button>("RunButton").PerformClick();
             Assert.False(Get<ToolStripMenuItem>("EditMenuItem").Enabled);
             // The run waits for the window before DUT 1's first test, so the pause comes first.
+            Assert.True(SpinWait.SpinUntil(() => Engine.TestProgramStatus == TestProgramState.Running, 5000));
             Get<Button>("PauseButton").PerformClick();
             Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Paused, 10000));
             Assert.Equal("Testing...", DUTStatus(0));
             Assert.Equal("Queued", DUTStatus(1));
             Assert.False(((DataGridViewDisableButtonCell)Get<DataGridView>("DUTInfoDataGridView")["Serial Port", 1]).Enabled);
 
-            Assert.True(Get<ToolStripMenuItem>("EditMenuItem").Enabled);
+            Get<ToolStripMenuItem>("EditMenuItem").ShowDropDown();
             Assert.Equal(new[] { "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
             Get<ToolStripMenuItem>("SupervisorModeMenuItem").PerformClick();
-            Assert.True(Get<ToolStripMenuItem>("PreferencesMenuItem").Enabled);
-            Assert.False(Get<ToolStripMenuItem>("TestProgramMenuItem").Enabled);
+            Get<ToolStripMenuItem>("EditMenuItem").ShowDropDown();
+            Assert.Equal(new[] { "&Preferences...", "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
+            Get<ToolStripMenuItem>("EditMenuItem").HideDropDown();
+            Assert.False(DoubleClickOpensEditor());
 
             // One DUT fewer, declined while paused: the table is rebuilt once the tests stop.
             WhenShown<PreferencesDialog>(Dialog =>
