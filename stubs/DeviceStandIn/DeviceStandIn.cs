@@ -6,13 +6,12 @@
 // For each port a socat process joins two ptys: DIR/dutI (for the client) and DIR/dutI.dev
 // (opened here). DIR/board is the board of the "one helper port for all DUTs" kind: every byte
 // written to it is a pin command 0PPPPPPS (S = level, bit 7 = tri-state) that it echoes back;
-// pin 2n is XRES of DUT n and pin 2n-1 its mode strap (CTS and UART_RX); a DUT number beyond the
-// modules present means all of them. Boards that share the DUT's own port are modelled in
+// pin 2n is XRES of DUT n and pin 2n-1 its mode strap (CTS and UART_RX, which change nothing
+// here); a DUT number beyond the modules present means all of them. Boards that share the DUT's own port are modelled in
 // SimulatedModule (any byte that does not start an HCI command is echoed as a pin command).
 //
-// Usage: DeviceStandIn.exe DIR N [-v] [--stdin]
-//   prints the port paths, then serves until killed (or until stdin closes with --stdin).
-//   -v logs every command to stderr. The socats exit by themselves within a second of this
+// Usage: DeviceStandIn.exe DIR N [-v]
+//   prints the port paths, then serves until killed. -v logs every command to stderr. The socats exit by themselves within a second of this
 //   process dying.
 using System;
 using System.Collections.Generic;
@@ -78,9 +77,8 @@ namespace BravoNix.Stubs
         {
             int pin = (b >> 1) & 0x3F, dut = (pin + 1) / 2;
             bool driven = (b & 0x80) == 0, high = (b & 1) != 0;
-            SimulatedModule.PinRole role = pin % 2 == 0 ? SimulatedModule.PinRole.Xres : SimulatedModule.PinRole.ModeStrap;
             foreach (SimulatedModule m in Modules)
-                if (dut == m.Index + 1 || dut > Modules.Count) m.SetPin(role, driven, high);
+                if (pin % 2 == 0 && (dut == m.Index + 1 || dut > Modules.Count)) m.SetXres(driven, high);
             board.Write(new byte[] { b }); // echoed once the pin is set
         }
 
@@ -98,13 +96,13 @@ namespace BravoNix.Stubs
 
         public static int Main(string[] args)
         {
-            List<string> pos = new List<string>(); bool verbose = false, untilStdin = false;
+            List<string> pos = new List<string>(); bool verbose = false;
             foreach (string a in args)
-                if (a == "-v") verbose = true; else if (a == "--stdin") untilStdin = true; else pos.Add(a);
+                if (a == "-v") verbose = true; else pos.Add(a);
             int n;
             if (pos.Count != 2 || !int.TryParse(pos[1], out n) || n < 1)
             {
-                Console.Error.WriteLine("usage: DeviceStandIn.exe DIR N [-v] [--stdin]");
+                Console.Error.WriteLine("usage: DeviceStandIn.exe DIR N [-v]");
                 return 2;
             }
             DeviceStandIn s = new DeviceStandIn(pos[0], n);
@@ -116,7 +114,6 @@ namespace BravoNix.Stubs
             Console.WriteLine("ready");
             Console.Out.Flush();
             Console.CancelKeyPress += (o, e) => s.Stop();
-            if (untilStdin) { Console.In.ReadToEnd(); s.Stop(); return 0; }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

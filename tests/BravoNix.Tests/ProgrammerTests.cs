@@ -132,6 +132,16 @@ namespace BravoNix.Tests
         }
 
         [Fact]
+        public void OTPFixFileWritesTheOTP()
+        {
+            string status = null;
+            MTKBCMProgrammer programmer = Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", "app-cybt013033_otp_fix-.hex");
+            programmer.OnNumTestStatusUpdate += (index, message) => status = message;
+            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal("Write OTP Succ", status);
+        }
+
+        [Fact]
         public void ResetNeedsTheHelperBoard()
         {
             MTKBCMProgrammer programmer = Programmer("CYBT-343026-01", "UART Adapter Board", "reset");
