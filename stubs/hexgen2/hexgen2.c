@@ -52,10 +52,12 @@ int GenStaticHexStr(char *buf, int len)
 
     unsigned char data[1024];
     int size = 0;
-    unsigned address = (unsigned)strtoul(lines[0], NULL, 16);
-    long code = strtol(lines[1], NULL, 10);
+    char *end1, *end2;
+    unsigned address = (unsigned)strtoul(lines[0], &end1, 16);
+    long code = strtol(lines[1], &end2, 10);
+    if (*end1 || *end2 || strlen(lines[2]) != 4) { free(in); return -1; }
     for (int i = 0; i < 4; i++) data[size++] = (unsigned char)(code >> (8 * i));
-    for (int i = 0; i < 4; i++) data[size++] = (unsigned char)lines[2][i < (int)strlen(lines[2]) ? i : 0];
+    for (int i = 0; i < 4; i++) data[size++] = (unsigned char)lines[2][i];
     if (n == 5)
     {
         int digits = 0, hi = -1;
@@ -63,8 +65,8 @@ int GenStaticHexStr(char *buf, int len)
         {
             int v = hexval(*p);
             if (v < 0) continue;
+            if (++digits > 32) { free(in); return -1; }
             if (hi < 0) hi = v; else { data[size++] = (unsigned char)(hi * 16 + v); hi = -1; }
-            digits++;
         }
         if (digits != 32) { free(in); return -1; }
         int lenPos = size;
