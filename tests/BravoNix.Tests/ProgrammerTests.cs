@@ -15,10 +15,17 @@ namespace BravoNix.Tests
         {
             Fixture = fixture;
             foreach (SimulatedModule module in fixture.StandIn.Modules)
+            {
                 module.Silent = false;
+                module.BadCell = null;
+                module.CrcError = 0;
+                module.TxDead = false;
+            }
             foreach (MTKSerialPort port in fixture.Ports)
                 port.OpenIt();
             Properties.Settings.Default.DisableCRCVerify = false;
+            // The IDs handed out are saved in a temporary file, not in MFIDSaved.txt of the working folder.
+            MTKBCMProgrammer.MFIDGen = new MFIDGenerator(Path.GetTempFileName());
         }
 
         private MTKBCMProgrammer Programmer(string family, string board, string file, int dut = 0)
@@ -26,6 +33,14 @@ namespace BravoNix.Tests
             VELLELORDutProperties.SelectDefaultDutProperties(family);
             ProgBoardParams.SelectDefaultProgrammingBoard(board);
             return new MTKBCMProgrammer(Fixture.Log, null, Fixture.Ports[dut]) { SelectedHEXFilePath = file };
+        }
+
+        /// <summary>The main window's programming item, which runs an MTKBCMProgrammer on DUT 1.</summary>
+        private MTKTestProgramAll HexProgramAll()
+        {
+            VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
+            ProgBoardParams.SelectDefaultProgrammingBoard("CYBT-343026-01 ProgKit");
+            return new MTKTestProgramAll(Fixture.Log, null, Fixture.Ports[0]) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") };
         }
 
         private MTKBCMProgrammer HexProgrammer(int dut = 0)
@@ -46,15 +61,26 @@ namespace BravoNix.Tests
             Assert.Equal("PASS", programmer.TestResult.Result);
             Assert.Equal(new byte[] { 0x40, 0x06, 0x00, 0x11, 0x22, 0x33 }, Memory(0, 0x00500000, 6));
             Assert.Equal(Enumerable.Range(0x20, 32).Select(i => (byte)i).ToArray(), Memory(0, 0x00500100, 32));
+
+            // A module that reports another CRC fails.
+            Fixture.StandIn.Modules[0].CrcError = 1;
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
         }
 
         [Fact]
-        public void HexFileIsProgrammedWithDataVerify()
+        public void DataVerifyReadsTheDataBackInsteadOfAskingForCRC()
         {
+            string status = null;
             Properties.Settings.Default.DisableCRCVerify = true;
             MTKBCMProgrammer programmer = HexProgrammer(1);
+            programmer.OnNumTestStatusUpdate += (index, message) => status = message;
+            Fixture.StandIn.Modules[1].CrcError = 1;
             Assert.Equal(MTKTestError.NoError, programmer.RunTest());
-            Assert.Equal(Enumerable.Range(0x20, 32).Select(i => (byte)i).ToArray(), Memory(1, 0x00500100, 32));
+
+            // A module with a bad memory byte fails when the data is read back.
+            Fixture.StandIn.Modules[1].BadCell = 0x00500105;
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.Equal("Verify Fail", status);
         }
 
         [Fact]
@@ -90,7 +116,7 @@ namespace BravoNix.Tests
             BDAGenerator.BDAGen.SetNextBDA(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x10 });
             MTKBCMProgrammer programmer = HexProgrammer();
             programmer.GenerateBDA = true;
-            Fixture.StandIn.Modules[0].Silent = true;
+            Fixture.StandIn.Modules[0].CrcError = 1;
             Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
             Assert.Equal(0UL, programmer.ProgrammedBDA);
             Assert.Equal(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x10 }, BDAGenerator.BDAGen.GenBDA());
@@ -107,6 +133,29 @@ namespace BravoNix.Tests
             Assert.Equal(BitConverter.GetBytes(programmer.ProgrammedMFID), Memory(0, 0x005FF000, 4));
             Assert.Equal(programmer.ProgrammedSetupIDStr, new string(Memory(0, 0x005FF004, 4).Select(b => (char)b).ToArray()));
             Assert.Contains("MFi-ID " + MFIDGenerator.GetMFIIDText(programmer.ProgrammedMFID) + " Setup-ID " + programmer.ProgrammedSetupIDStr, programmer.TestResult.Measured);
+        }
+
+        [Fact]
+        public void TokenFromTheDatabaseIsProgrammedAndKeptOnReprogramming()
+        {
+            string token = Convert.ToBase64String(Enumerable.Range(0, 48).Select(i => (byte)i).ToArray());
+            // The program lower-cases the database path; the random name is lower-case.
+            string csv = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
+            File.WriteAllText(csv, "7,01234567-89ab-cdef-0123-456789abcdef," + token + "\n");
+            Properties.Settings.Default.TokenCSVFile = csv;
+            MTKTestProgramAll programAll = HexProgramAll();
+            programAll.GenerateMFID = 1 | 4 | 8;
+            Assert.Equal(MTKTestError.NoError, programAll.RunTest());
+            Assert.Contains(" Token-ID 7 ", programAll.TestResult.Measured);
+            byte[] staticData = Memory(0, 0x005FF000, 74);
+            Assert.Equal("0123456789ABCDEF0123456789ABCDEF3000", BitConverter.ToString(staticData, 8, 18).Replace("-", ""));
+            Assert.Equal(token, Convert.ToBase64String(staticData, 26, 48));
+
+            // Keeping the old MFi-ID reads ID, setup ID and token back and programs them again.
+            programAll.GenerateMFID |= 2;
+            Assert.Equal(MTKTestError.NoError, programAll.RunTest());
+            Assert.Contains(" Old-Token ", programAll.TestResult.Measured);
+            Assert.Equal(staticData, Memory(0, 0x005FF000, 74));
         }
 
         [Fact]
@@ -146,19 +195,26 @@ namespace BravoNix.Tests
         {
             MTKBCMProgrammer programmer = Programmer("CYBT-343026-01", "UART Adapter Board", "reset");
             Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+
+            // The reset drops the BD address the module was given over HCI.
+            byte[] ownBDAddress = Fixture.Ports[0].GetBDAddress();
+            Assert.True(Fixture.Ports[0].SetBDAddress(new byte[] { 1, 2, 3, 4, 5, 6 }));
             programmer = Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", "RESET");
             Assert.Equal(MTKTestError.NoError, programmer.RunTest());
+            Assert.Equal(ownBDAddress, Fixture.Ports[0].GetBDAddress());
         }
 
         [Fact]
-        public void TxRxTestPassesAndFailsWhenDUTStopsAnswering()
+        public void TxRxTestPassesAndFailsWhenDUTDoesNotTransmit()
         {
             VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
             MTKTestBtTxRx test = new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[0], Fixture.Ports[1]) { PacketCount = 20, TestItemsMask = MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39 };
+            test.SetTestParameter(2, "1000");
             Assert.Equal(MTKTestError.NoError, test.RunTest());
             Assert.Equal("PASS", test.TestResult.Result);
 
-            Fixture.StandIn.Modules[1].Silent = true;
+            // The DUT receives what the host sends, but the host gets no good packet from it.
+            Fixture.StandIn.Modules[1].TxDead = true;
             Assert.Equal(MTKTestError.TestFailed, test.RunTest());
             Assert.Equal("FAIL", test.TestResult.Result);
         }
