@@ -111,8 +111,12 @@ namespace BravoNix.Tests
             Assert.Equal(0xF000, hex.GetRow(1).Address);
             Assert.Equal(BitConverter.GetBytes(id).Concat(setupID.Select(c => (byte)c)).ToArray(), hex.GetRow(1).Payload);
 
-            // An ID already handed out is never handed out again.
-            Assert.NotEqual(id, new MFIDGenerator(saved).GenMFID());
+            // IDs handed out before are never handed out again: with a million of them saved, each
+            // new ID would be one of them once in a hundred if they were not loaded.
+            File.AppendAllLines(saved, Enumerable.Range(10000000, 1000000).Select(i => i.ToString("D8")));
+            MFIDGenerator next = new MFIDGenerator(saved);
+            Assert.DoesNotContain(Enumerable.Range(0, 2000).Select(i => next.GenMFID()).ToList(), i => i >= 10000000 && i < 11000000);
+            next.Stop();
             Assert.Equal("012-34-567", MFIDGenerator.GetMFIIDText(1234567));
         }
 
