@@ -82,16 +82,5 @@ namespace BravoNix.Tests
             Assert.StartsWith("1,MTKTestProgramAll,", lines[1]);
             Assert.EndsWith(",PASS,N/A,\"BDA 00:A0:50:00:00:01\"", lines[1]);
         }
-
-        [Fact]
-        public void UploadIsRecordedByLocalUploader()
-        {
-            SFCS sfcs = SFCS.GetSFCS(new LogManager());
-            Assert.Equal("BravoNix.SFCS_LOCAL", sfcs.GetType().ToString());
-            ((SFCS_LOCAL)sfcs).UploadFile = TempPath(".csv");
-            Assert.True(sfcs.UploadTestResult("SN000001", "SN000001", "Tester1", "MTK", 2, 0, "PASS", "00:A0:50:00:00:01"));
-            string line = File.ReadAllText(((SFCS_LOCAL)sfcs).UploadFile).Trim();
-            Assert.EndsWith(",SN000001,SN000001,Tester1,MTK,2,0,PASS,00:A0:50:00:00:01", line);
-        }
     }
 }

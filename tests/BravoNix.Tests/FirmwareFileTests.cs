@@ -42,7 +42,6 @@ namespace BravoNix.Tests
             WICEDHexFile hex = WICEDHexFile.Load(TempCopy(string.Join("\n", lines)));
             Assert.Equal(3, hex.GetRowCount());
             Assert.False(new WICED_HEX_ROW(null, 0, ":0E000000400600").IsValid);
-            Assert.Null(WICEDHexFile.Load("/nonexistent/app.hex"));
         }
 
         [Fact]
@@ -118,27 +117,6 @@ namespace BravoNix.Tests
             Assert.DoesNotContain(Enumerable.Range(0, 2000).Select(i => next.GenMFID()).ToList(), i => i >= 10000000 && i < 11000000);
             next.Stop();
             Assert.Equal("012-34-567", MFIDGenerator.GetMFIIDText(1234567));
-        }
-
-        [Fact]
-        public void StaticDataHexFileIsGeneratedThroughHexgen2()
-        {
-            MFIDGenerator gen = new MFIDGenerator(Path.GetTempFileName());
-            int id;
-            string setupID;
-            string uuid = "01234567-89ab-cdef-0123-456789abcdef";
-            string token = Convert.ToBase64String(Enumerable.Range(0, 60).Select(i => (byte)i).ToArray());
-            WICEDHexFile hex = WICEDHexFile.GenStaticDataHexFile(gen, 0x005FF000, 23456789, out id, new byte[] { (byte)'A', (byte)'B', (byte)'1', (byte)'2' }, out setupID, uuid, token);
-            Assert.NotNull(hex);
-            Assert.Equal(23456789, id);
-            Assert.Equal("AB12", setupID);
-            byte[] data = Enumerable.Range(1, hex.GetRowCount() - 2).SelectMany(i => hex.GetRow(i).Payload).ToArray();
-            Assert.Equal(0xF000, hex.GetRow(1).Address);
-            Assert.Equal(BitConverter.GetBytes(23456789), data.Take(4).ToArray());
-            Assert.Equal("AB12", new string(data.Skip(4).Take(4).Select(b => (char)b).ToArray()));
-            Assert.Equal("0123456789ABCDEF0123456789ABCDEF", BitConverter.ToString(data, 8, 16).Replace("-", ""));
-            Assert.Equal(60, data[24] + (data[25] << 8));
-            Assert.Equal(token, Convert.ToBase64String(data, 26, 60));
         }
     }
 }

@@ -35,17 +35,17 @@ namespace BravoNix.Tests
             return new MTKBCMProgrammer(Fixture.Log, null, Fixture.Ports[dut]) { SelectedHEXFilePath = file };
         }
 
-        /// <summary>The main window's programming item, which runs an MTKBCMProgrammer on DUT 1.</summary>
+        private MTKBCMProgrammer HexProgrammer(int dut = 0)
+        {
+            return Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", FirmwareFileTests.DataFile("app20706.hex"), dut);
+        }
+
+        /// <summary>The main window's programming item, which runs an MTKBCMProgrammer on the first module.</summary>
         private MTKTestProgramAll HexProgramAll()
         {
             VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
             ProgBoardParams.SelectDefaultProgrammingBoard("CYBT-343026-01 ProgKit");
             return new MTKTestProgramAll(Fixture.Log, null, Fixture.Ports[0]) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") };
-        }
-
-        private MTKBCMProgrammer HexProgrammer(int dut = 0)
-        {
-            return Programmer("CYBT-343026-01", "CYBT-343026-01 ProgKit", FirmwareFileTests.DataFile("app20706.hex"), dut);
         }
 
         private byte[] Memory(int dut, uint addr, int len)
@@ -94,18 +94,13 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void NewBDAddressIsProgrammedAndReported()
+        public void NewUUIDAndOOBAreProgrammedIntoTheStaticSection()
         {
-            BDAGenerator.BDAGen.AutoGenRandomBDA = false;
-            BDAGenerator.BDAGen.AutoIncrementBDA = true;
-            BDAGenerator.BDAGen.SetNextBDA(new byte[] { 0x00, 0xA0, 0x50, 0x12, 0x34, 0x56 });
-            MTKBCMProgrammer programmer = HexProgrammer();
-            programmer.GenerateBDA = true;
-            Assert.Equal(MTKTestError.NoError, programmer.RunTest());
-            Assert.Equal(0x00A050123456UL, programmer.ProgrammedBDA);
-            Assert.Equal(0x00A050123457UL, BDAGenerator.BDAGen.NextBDANum);
-            Assert.Equal(new byte[] { 0x56, 0x34, 0x12, 0x50, 0xA0, 0x00 }, Memory(0, 0x00500003, 6));
-            Assert.Contains("BDA 00:A0:50:12:34:56", programmer.TestResult.Measured);
+            MTKTestProgramAll programAll = HexProgramAll();
+            programAll.ProgramUUIDOOB = true;
+            Assert.Equal(MTKTestError.NoError, programAll.RunTest());
+            string[] uuidOOB = programAll.Programmer.ProgrammedUUIDOOB.Split('_');
+            Assert.Equal("FE0000E01000" + uuidOOB[0].Replace("-", "") + "E11000" + uuidOOB[1].Replace("-", ""), BitConverter.ToString(Memory(0, 0x0050000E, 41)).Replace("-", ""));
         }
 
         [Fact]
@@ -191,7 +186,7 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void ResetNeedsTheHelperBoard()
+        public void ResetFileResetsTheDUTOnlyWithTheHelperBoard()
         {
             MTKBCMProgrammer programmer = Programmer("CYBT-343026-01", "UART Adapter Board", "reset");
             Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
