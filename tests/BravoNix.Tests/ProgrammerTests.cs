@@ -133,7 +133,9 @@ namespace BravoNix.Tests
         [Fact]
         public void TokenFromTheDatabaseIsProgrammedAndKeptOnReprogramming()
         {
-            string token = Convert.ToBase64String(Enumerable.Range(0, 48).Select(i => (byte)i).ToArray());
+            // 256 bytes: a length misread by a byte comes out short, never longer than the
+            // program's 4 KB static data buffer.
+            string token = Convert.ToBase64String(Enumerable.Range(0, 256).Select(i => (byte)i).ToArray());
             // The program lower-cases the database path; the random name is lower-case.
             string csv = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
             File.WriteAllText(csv, "7,01234567-89ab-cdef-0123-456789abcdef," + token + "\n");
@@ -142,15 +144,15 @@ namespace BravoNix.Tests
             programAll.GenerateMFID = 1 | 4 | 8;
             Assert.Equal(MTKTestError.NoError, programAll.RunTest());
             Assert.Contains(" Token-ID 7 ", programAll.TestResult.Measured);
-            byte[] staticData = Memory(0, 0x005FF000, 74);
-            Assert.Equal("0123456789ABCDEF0123456789ABCDEF3000", BitConverter.ToString(staticData, 8, 18).Replace("-", ""));
-            Assert.Equal(token, Convert.ToBase64String(staticData, 26, 48));
+            byte[] staticData = Memory(0, 0x005FF000, 282);
+            Assert.Equal("0123456789ABCDEF0123456789ABCDEF0001", BitConverter.ToString(staticData, 8, 18).Replace("-", ""));
+            Assert.Equal(token, Convert.ToBase64String(staticData, 26, 256));
 
             // Keeping the old MFi-ID reads ID, setup ID and token back and programs them again.
             programAll.GenerateMFID |= 2;
             Assert.Equal(MTKTestError.NoError, programAll.RunTest());
             Assert.Contains(" Old-Token ", programAll.TestResult.Measured);
-            Assert.Equal(staticData, Memory(0, 0x005FF000, 74));
+            Assert.Equal(staticData, Memory(0, 0x005FF000, 282));
         }
 
         [Fact]
