@@ -24,8 +24,6 @@ namespace BravoNix.Tests
             foreach (MTKSerialPort port in fixture.Ports)
                 port.OpenIt();
             Properties.Settings.Default.DisableCRCVerify = false;
-            // The IDs handed out are saved in a temporary file, not in MFIDSaved.txt of the working folder.
-            MTKBCMProgrammer.MFIDGen = new MFIDGenerator(Path.GetTempFileName());
         }
 
         private MTKBCMProgrammer Programmer(string family, string board, string file, int dut = 0)
