@@ -7,12 +7,13 @@
 // (opened here). DIR/board is the board of the "one helper port for all DUTs" kind: every byte
 // written to it is a pin command 0PPPPPPS (S = level, bit 7 = tri-state) that it echoes back;
 // pin 2n is XRES of DUT n and pin 2n-1 its mode strap (CTS and UART_RX, which change nothing
-// here); a DUT number beyond the modules present means all of them. Boards that share the DUT's own port are modelled in
-// SimulatedModule (any byte that does not start an HCI command is echoed as a pin command).
+// here); a DUT number beyond the modules present means all of them. Boards that share the DUT's
+// own port are modelled in SimulatedModule (any byte that does not start an HCI command is echoed
+// as a pin command).
 //
 // Usage: DeviceStandIn.exe DIR N [-v]
-//   prints the port paths, then serves until killed. -v logs every command to stderr. The socats exit by themselves within a second of this
-//   process dying.
+//   prints the port paths, then serves until killed. -v logs every command to stderr. The socats
+//   exit by themselves within a second of this process dying.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
