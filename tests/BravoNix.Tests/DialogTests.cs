@@ -22,7 +22,7 @@ namespace BravoNix.Tests
             return Parent.Controls.OfType<T>().First(c => Text == null || c.Text == Text);
         }
 
-        private static bool WaitFor(Func<bool> Condition, int TimeoutMs)
+        internal static bool WaitFor(Func<bool> Condition, int TimeoutMs)
         {
             DateTime Deadline = DateTime.Now.AddMilliseconds(TimeoutMs);
             while (!Condition() && DateTime.Now < Deadline)

@@ -42,7 +42,7 @@ namespace BravoNix.Tests
             Form = new BelmeRix_Programmer(new BelmeRixProgSplashScreen());
             Get<LogManager>("Logger").ResultsFolder = Path.Combine(Temp, "results");
             Form.Show();
-            Pump(() => false, 200);
+            DialogTests.WaitFor(() => false, 200);
         }
 
         public void Dispose()
@@ -64,17 +64,6 @@ namespace BravoNix.Tests
         private object Call(string Name, params object[] Args)
         {
             return typeof(BelmeRix_Programmer).GetMethod(Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(Form, Args);
-        }
-
-        private static bool Pump(Func<bool> Done, int TimeoutMs)
-        {
-            DateTime Deadline = DateTime.Now.AddMilliseconds(TimeoutMs);
-            while (!Done() && DateTime.Now < Deadline)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return Done();
         }
 
         /// <summary>
@@ -180,7 +169,7 @@ namespace BravoNix.Tests
             Get<Button>("RunButton").PerformClick();
             Assert.False(DoubleClickOpensEditor());
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
-            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
             Assert.True(DoubleClickOpensEditor());
         }
 
@@ -195,8 +184,8 @@ namespace BravoNix.Tests
 
             Get<Button>("RunButton").PerformClick();
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
-            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
-            Pump(() => false, 300);
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
+            DialogTests.WaitFor(() => false, 300);
 
             Assert.Equal("PASS", DUTStatus(0));
             Assert.Equal("PASS", DUTStatus(1));
@@ -286,7 +275,7 @@ namespace BravoNix.Tests
             // The run waits for the window before DUT 1's first test, so the pause comes first.
             Assert.True(SpinWait.SpinUntil(() => Engine.TestProgramStatus == TestProgramState.Running, 5000));
             Get<Button>("PauseButton").PerformClick();
-            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Paused, 10000));
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Paused, 10000));
             Assert.Equal("Testing...", DUTStatus(0));
             Assert.Equal("Queued", DUTStatus(1));
             Assert.False(((DataGridViewDisableButtonCell)Get<DataGridView>("DUTInfoDataGridView")["Serial Port", 1]).Enabled);
@@ -309,8 +298,8 @@ namespace BravoNix.Tests
             Get<ToolStripMenuItem>("PreferencesMenuItem").PerformClick();
             Assert.Equal(2, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
             Get<Button>("StopButton").PerformClick();
-            Assert.True(Pump(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 10000));
-            Pump(() => Get<DataGridView>("DUTInfoDataGridView").Rows.Count == 1, 2000);
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 10000));
+            DialogTests.WaitFor(() => Get<DataGridView>("DUTInfoDataGridView").Rows.Count == 1, 2000);
             Assert.Equal(1, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
             string[] Uploads = File.ReadAllLines(Path.Combine(Temp, "uploads.csv"));
             Assert.Contains(",MTK,1,65535,Testing...,NONE", Uploads[0]);
