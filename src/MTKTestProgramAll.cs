@@ -64,7 +64,6 @@ namespace BravoNix
             TestResult = Programmer.TestResult;
             TestResult.TestName = GetType().Name;
             TmplSFCSErrCode = Programmer.TmplSFCSErrCode;
-            NumTestStatusUpdate(Error == MTKTestError.NoError ? "PASS" : "FAIL");
             return Error;
         }
 

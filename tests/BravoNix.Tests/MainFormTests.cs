@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using BravoNix;
 using BravoNix.Properties;
@@ -265,18 +264,26 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void PausedRunAllowsOnlySupervisorChangesAndStopPassesNoDUTThatDidNotRun()
+        public void PausedRunAllowsOnlySupervisorChangesAndStopPassesNoDUTThatDidNotFinish()
         {
             ((SFCS_LOCAL)SFCS.GetSFCS(null)).UploadFile = Path.Combine(Temp, "uploads.csv");
-            Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
+            string File1 = Path.Combine(Temp, "program.xml");
+            MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
+            foreach (int i in Enumerable.Range(0, 2))
+                Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
+            Saver.SaveTestProgram(File1);
+            Call("LoadTest", true, File1);
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+            // Paused between DUT 1's two items.
+            Engine.OnTestComplete += () =>
+            {
+                if (Engine.CurrentDUT == 0 && Engine.CurrentTestIndex == 0)
+                    Form.Invoke(new Action(() => Get<Button>("PauseButton").PerformClick()));
+            };
             Get<Button>("RunButton").PerformClick();
             Assert.False(Get<ToolStripMenuItem>("EditMenuItem").Enabled);
-            // The run waits for the window before DUT 1's first test, so the pause comes first.
-            Assert.True(SpinWait.SpinUntil(() => Engine.TestProgramStatus == TestProgramState.Running, 5000));
-            Get<Button>("PauseButton").PerformClick();
-            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Paused, 10000));
-            Assert.Equal("Testing...", DUTStatus(0));
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Paused, 30000));
+            Assert.Equal("Program Succ", DUTStatus(0));
             Assert.Equal("Queued", DUTStatus(1));
             Assert.False(((DataGridViewDisableButtonCell)Get<DataGridView>("DUTInfoDataGridView")["Serial Port", 1]).Enabled);
 
@@ -284,7 +291,7 @@ namespace BravoNix.Tests
             Assert.Equal(new[] { "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
             Get<ToolStripMenuItem>("SupervisorModeMenuItem").PerformClick();
             Get<ToolStripMenuItem>("EditMenuItem").ShowDropDown();
-            Assert.Equal(new[] { "&Preferences...", "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
+            Assert.Equal(new[] { "&Save", "Save &As...", "&Preferences...", "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
             Get<ToolStripMenuItem>("EditMenuItem").HideDropDown();
             Assert.False(DoubleClickOpensEditor());
 
@@ -302,7 +309,7 @@ namespace BravoNix.Tests
             DialogTests.WaitFor(() => Get<DataGridView>("DUTInfoDataGridView").Rows.Count == 1, 2000);
             Assert.Equal(1, Get<DataGridView>("DUTInfoDataGridView").Rows.Count);
             string[] Uploads = File.ReadAllLines(Path.Combine(Temp, "uploads.csv"));
-            Assert.Contains(",MTK,1,65535,Testing...,NONE", Uploads[0]);
+            Assert.Contains(",MTK,1,65535,Program Succ,NONE", Uploads[0]);
             Assert.Contains(",MTK,2,65535,Queued,NONE", Uploads[1]);
         }
 
