@@ -117,6 +117,19 @@ namespace BravoNix.Tests
             return Opened;
         }
 
+        /// <summary>
+        /// Saves a test program of Items Program items for app20706.hex and returns its file.
+        /// </summary>
+        private string SaveProgram(int Items)
+        {
+            string FileName = Path.Combine(Temp, "program.xml");
+            MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
+            foreach (int i in Enumerable.Range(0, Items))
+                Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
+            Saver.SaveTestProgram(FileName);
+            return FileName;
+        }
+
         private ToolStripItem[] FileAndEditItems()
         {
             return Get<ToolStripMenuItem>("FileMenuItem").DropDownItems.Cast<ToolStripItem>()
@@ -218,10 +231,7 @@ namespace BravoNix.Tests
         [Fact]
         public void ProgramIsSavedClosedAndOpenedFromRecentAndByDrop()
         {
-            string File1 = Path.Combine(Temp, "program.xml");
-            MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
-            Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
-            Saver.SaveTestProgram(File1);
+            string File1 = SaveProgram(1);
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
 
             Call("LoadTest", true, File1);
@@ -267,12 +277,7 @@ namespace BravoNix.Tests
         public void PausedRunAllowsOnlySupervisorChangesAndStopPassesNoDUTThatDidNotFinish()
         {
             ((SFCS_LOCAL)SFCS.GetSFCS(null)).UploadFile = Path.Combine(Temp, "uploads.csv");
-            string File1 = Path.Combine(Temp, "program.xml");
-            MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
-            foreach (int i in Enumerable.Range(0, 2))
-                Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
-            Saver.SaveTestProgram(File1);
-            Call("LoadTest", true, File1);
+            Call("LoadTest", true, SaveProgram(2));
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
             // Paused between DUT 1's two items.
             Engine.OnTestComplete += () =>
