@@ -263,12 +263,6 @@ namespace BravoNix
         }
         public bool EditTestProgramDialog(int PreSelectIndex)
         {
-            // Index -1 replaces the whole test program with a fresh default item instead of
-            // opening the editor, so the Test Program menu item resets the program.
-            if (PreSelectIndex == -1)
-            {
-                return CreateDefaultTestProgram();
-            }
             Logger.PrintLog(this, "Editing test program.", LogDetailLevel.LogRelevant);
 
             TestProgramDialog editTestPDialog = new TestProgramDialog(Logger, MTKSerialPortDialog.DeviceSerialPort, DUTSerialPortDialog.DeviceSerialPort);

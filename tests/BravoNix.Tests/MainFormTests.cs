@@ -105,14 +105,14 @@ namespace BravoNix.Tests
         }
 
         /// <summary>
-        /// Whether a double-click on the test program grid opens the test program editor.
+        /// Whether Open, a double-click on the test program grid when not given, opens the test program editor.
         /// </summary>
-        private bool DoubleClickOpensEditor()
+        private bool OpensEditor(Action Open = null)
         {
             bool Opened = false;
             System.Windows.Forms.Timer Driver = WhenShown<TestProgramDialog>(Dialog => { Opened = true; Dialog.Close(); });
-            typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(Get<DataGridView>("TestProgramGridView"), new object[] { new DataGridViewCellEventArgs(1, 0) });
+            (Open ?? (() => typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Get<DataGridView>("TestProgramGridView"), new object[] { new DataGridViewCellEventArgs(1, 0) })))();
             Driver.Stop();
             return Opened;
         }
@@ -175,14 +175,15 @@ namespace BravoNix.Tests
         }
 
         [Fact]
-        public void TestGridOpensTheEditorOnlyWhenEditTestProgramIsUsable()
+        public void TestGridAndTestProgramMenuOpenTheEditorOnlyWhenEditTestProgramIsUsable()
         {
             Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
             Get<Button>("RunButton").PerformClick();
-            Assert.False(DoubleClickOpensEditor());
+            Assert.False(OpensEditor());
             MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
             Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
-            Assert.True(DoubleClickOpensEditor());
+            Assert.True(OpensEditor());
+            Assert.True(OpensEditor(() => Get<ToolStripMenuItem>("TestProgramMenuItem").PerformClick()));
         }
 
         [Fact]
@@ -298,7 +299,7 @@ namespace BravoNix.Tests
             Get<ToolStripMenuItem>("EditMenuItem").ShowDropDown();
             Assert.Equal(new[] { "&Save", "Save &As...", "&Preferences...", "&Supervisor Mode" }, FileAndEditItems().Where(i => i.Enabled).Select(i => i.Text));
             Get<ToolStripMenuItem>("EditMenuItem").HideDropDown();
-            Assert.False(DoubleClickOpensEditor());
+            Assert.False(OpensEditor());
 
             // One DUT fewer, declined while paused: the table is rebuilt once the tests stop.
             WhenShown<PreferencesDialog>(Dialog =>
