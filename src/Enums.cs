@@ -6,11 +6,11 @@ namespace BravoNix
 
     public enum VELLELORFwVerifyMethod { VERIFY_NONE, VERIFY_CRC, VERIFY_DATA }
 
-    public enum VELLELORModeSwitchMethod { Manual, UartCTS, VELLELORHelper }
+    public enum VELLELORModeSwitchMethod { VELLELORHelper, UartCTS, Manual }
 
     public enum VELLELORStartupMode { Normal, HCI, App, Recover }
 
-    public enum BCMNVRAMType { SFLASH }
+    public enum BCMNVRAMType { SFLASH = 1 }
 
     /// <summary>
     /// The values index ProgBoard's pin tables, so the order is fixed.

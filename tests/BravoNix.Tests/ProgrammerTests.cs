@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BravoNix;
@@ -203,15 +204,38 @@ namespace BravoNix.Tests
         public void TxRxTestPassesAndFailsWhenDUTDoesNotTransmit()
         {
             VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
-            MTKTestBtTxRx test = new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[0], Fixture.Ports[1]) { PacketCount = 20, TestItemsMask = MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39 };
+            MTKTestBtTxRx test = new MTKTestBtTxRx(Fixture.Log, Fixture.Ports[0], Fixture.Ports[1]) { PacketCount = 20, TestItemsMask = MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39, IsTheFirstTest = true };
             test.SetTestParameter(2, "1000");
-            Assert.Equal(MTKTestError.NoError, test.RunTest());
-            Assert.Equal("PASS", test.TestResult.Result);
+            List<string> Lines = new List<string>();
+            Fixture.Log.OnLogPrint += Lines.Add;
+            try
+            {
+                // As the first item on a board with a reset helper, the DUT and its peer are reset into their app first.
+                ProgBoardParams.SelectDefaultProgrammingBoard("CYBT-343026-01 ProgKit");
+                Assert.Equal(MTKTestError.NoError, test.RunTest());
+                Assert.Equal("PASS", test.TestResult.Result);
+                Assert.Contains(Lines, l => l.Contains("Reset DUT#1 to App"));
+                Assert.Contains(Lines, l => l.Contains("Reset DUT#2 to App"));
 
-            // The DUT receives what the host sends, but the host gets no good packet from it.
-            Fixture.StandIn.Modules[1].TxDead = true;
-            Assert.Equal(MTKTestError.TestFailed, test.RunTest());
-            Assert.Equal("FAIL", test.TestResult.Result);
+                // On a board without one, nothing is reset through pins.
+                ProgBoardParams.SelectDefaultProgrammingBoard("UART Adapter Board");
+                Lines.Clear();
+                Assert.Equal(MTKTestError.NoError, test.RunTest());
+                Assert.DoesNotContain(Lines, l => l.Contains("Reset DUT#"));
+
+                // The DUT receives what the host sends, but the host gets no good packet from it; it is then put back into its app.
+                ProgBoardParams.SelectDefaultProgrammingBoard("CYBT-343026-01 ProgKit");
+                test.IsTheFirstTest = false;
+                Fixture.StandIn.Modules[1].TxDead = true;
+                Lines.Clear();
+                Assert.Equal(MTKTestError.TestFailed, test.RunTest());
+                Assert.Equal("FAIL", test.TestResult.Result);
+                Assert.Contains(Lines, l => l.Contains("Reset DUT#2 to App"));
+            }
+            finally
+            {
+                Fixture.Log.OnLogPrint -= Lines.Add;
+            }
         }
     }
 }
