@@ -111,8 +111,11 @@ namespace BravoNix.Tests
         {
             bool Opened = false;
             System.Windows.Forms.Timer Driver = WhenShown<TestProgramDialog>(Dialog => { Opened = true; Dialog.Close(); });
-            (Open ?? (() => typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(Get<DataGridView>("TestProgramGridView"), new object[] { new DataGridViewCellEventArgs(1, 0) })))();
+            if (Open != null)
+                Open();
+            else
+                typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(Get<DataGridView>("TestProgramGridView"), new object[] { new DataGridViewCellEventArgs(1, 0) });
             Driver.Stop();
             return Opened;
         }
