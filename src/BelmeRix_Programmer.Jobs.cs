@@ -75,6 +75,7 @@ namespace BravoNix
 
             SplashScreen.LoadMessage = "Setting up serial ports...";
             MTKSerialPortDialog = new SerialPortSettingsDialog(Logger) { ID = 1, Text = "Host Serial Port Setting", CloseOnConnect = Settings.Default.CloseSerialDialog };
+            MTKSerialPortDialog.DeviceSerialPort.MTKHost = true;
             MTKSerialPortDialog.OnHostConnectionStatusChange += MTKSerialPortDialog_OnHostConnectionStatusChange;
             DUTSerialPortDialog = new SerialPortSettingsDialog(Logger) { ID = 2, Text = "DUT Serial Port Setting", CheckDUTPresence = true, SerialPortType = PortType.DUT, AutoVerifyON = true, CloseOnConnect = Settings.Default.CloseSerialDialog };
             DUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
@@ -123,11 +124,13 @@ namespace BravoNix
         }
 
         /// <summary>
-        /// A new device family sets the programming options as at start for that family.
+        /// A new device family sets the programming options as at start for that family, and the
+        /// test grid shows the program, which then holds a Program item if it had none.
         /// </summary>
         private void VELLELORDutProperties_OnDefaultDutPropertyChange()
         {
             RefreshGUIByTestItem(null);
+            PopulateTestInfo(MTKTestProgram.TestProgram);
         }
 
         private void AppendLog(string Line)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,7 +12,7 @@ using Xunit;
 namespace BravoNix.Tests
 {
     /// <summary>
-    /// The main window under Xvfb, with two stand-in DUTs, driven through its handlers.
+    /// The main window under Xvfb, with two stand-in DUTs and a stand-in host, driven through its handlers.
     /// </summary>
     public class MainFormTests : IDisposable
     {
@@ -22,8 +23,9 @@ namespace BravoNix.Tests
         public MainFormTests()
         {
             Directory.CreateDirectory(Temp);
-            StandIn = new DeviceStandIn(Path.Combine(Temp, "duts"), 2);
+            StandIn = new DeviceStandIn(Path.Combine(Temp, "duts"), 3);
             StandIn.Start();
+            Settings.Default.MTKSerialPort = StandIn.PortPath(2);
             Settings.Default.NumDUTs = 2;
             Settings.Default.DUTSerialPort0 = StandIn.PortPath(0) + ",115200";
             Settings.Default.DUTSerialPort1 = StandIn.PortPath(1) + ",115200";
@@ -121,12 +123,13 @@ namespace BravoNix.Tests
         }
 
         /// <summary>
-        /// Saves a test program of Items Program items for app20706.hex and returns its file.
+        /// Saves a test program of the First tests, then Items Program items for app20706.hex, and returns its file.
         /// </summary>
-        private string SaveProgram(int Items)
+        private string SaveProgram(int Items, params MTKTest[] First)
         {
             string FileName = Path.Combine(Temp, "program.xml");
             MTKTestManager Saver = new MTKTestManager(new LogManager(), null, null);
+            Saver.TestProgram.AddRange(First);
             foreach (int i in Enumerable.Range(0, Items))
                 Saver.TestProgram.Add(new MTKTestProgramAll(null, null, null) { SelectedHEXFilePath = FirmwareFileTests.DataFile("app20706.hex") });
             Saver.SaveTestProgram(FileName);
@@ -168,8 +171,18 @@ namespace BravoNix.Tests
         [Fact]
         public void FamilyChangeSetsTheOptionsAsAtStart()
         {
+            // A program left with Bt Tx/Rx alone by the editor gets a Program item, and the grid shows both.
+            WhenShown<TestProgramDialog>(Dialog =>
+            {
+                Dialog.TestProgramList[0] = new MTKTestBtTxRx(null, null, null);
+                Dialog.AcceptButton.PerformClick();
+            });
+            Get<ToolStripMenuItem>("TestProgramMenuItem").PerformClick();
+            Assert.Equal(1, Get<DataGridView>("TestProgramGridView").Rows.Count);
             ComboBox Family = Get<ComboBox>("DevFamilyComboBox");
             Family.SelectedItem = "CYBT-423028-02";
+            Assert.Equal(2, Get<MTKTestManager>("MTKTestProgram").TestProgram.Count);
+            Assert.Equal(2, Get<DataGridView>("TestProgramGridView").Rows.Count);
             Assert.False(Get<CheckBox>("VerifyCheckBox").Enabled);
             Assert.False(Get<GroupBox>("ProgBDAGroupBox").Enabled);
             Family.SelectedItem = "CYBT-343026-01";
@@ -193,7 +206,10 @@ namespace BravoNix.Tests
         public void RunProgramsEveryDUTWithBDAddressesResultsAndUploads()
         {
             ((SFCS_LOCAL)SFCS.GetSFCS(null)).UploadFile = Path.Combine(Temp, "uploads.csv");
-            Get<TextBox>("HexFilePathTextBox").Text = FirmwareFileTests.DataFile("app20706.hex");
+            // Bt Tx/Rx first: each DUT is reset into its app through the board, and the host only through HCI.
+            Call("LoadTest", true, SaveProgram(1, new MTKTestBtTxRx(null, null, null)));
+            List<string> Lines = new List<string>();
+            Get<LogManager>("Logger").OnLogPrint += Lines.Add;
             Get<CheckBox>("GenBDACheckBox").Checked = true;
             Get<CheckBox>("GenMFIDCheckBox").Checked = true;
             Assert.Equal("00:A0:50:00:02:00", Get<TextBox>("BDATextBox").Text);
@@ -205,6 +221,8 @@ namespace BravoNix.Tests
 
             Assert.Equal("PASS", DUTStatus(0));
             Assert.Equal("PASS", DUTStatus(1));
+            Assert.Contains(Lines, l => l.Contains("Reset DUT#2 to App"));
+            Assert.DoesNotContain(Lines, l => l.Contains("Can't find the Dut#") || l.Contains("Reset DUT#0"));
             Assert.Equal(0x00A050000200UL, Engine.DUTBDAs[0]);
             Assert.Equal(0x00A050000201UL, Engine.DUTBDAs[1]);
             Assert.NotEqual(0, Engine.DUTMFIDs[1]);
