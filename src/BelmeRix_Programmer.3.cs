@@ -350,11 +350,12 @@ namespace BravoNix
         private void MultiplexerToolStripMenuItem_Click(object sender, EventArgs e)
         {            
             DUTSelectSerialPortDialog.ShowDialog();
-            // The port is saved only if it is still open after the dialog closes.
+            // The port is saved, and handed to MTKBCMHelper for the MTK board, only if it is still open after the dialog closes.
             if (DUTSelectSerialPortDialog.DeviceSerialPort.IsOpen)
             {
                 Settings.Default.DUTMultiplexerSerialPort = DUTSelectSerialPortDialog.DeviceSerialPort.PortName;
                 Settings.Default.Save();
+                MTKBCMHelper.SetSerialPort(DUTSelectSerialPortDialog.DeviceSerialPort, Logger, this);
             }
         }
 

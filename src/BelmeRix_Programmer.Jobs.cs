@@ -82,6 +82,8 @@ namespace BravoNix
             DUTSelectSerialPortDialog = new SerialPortSettingsDialog(Logger) { ID = 3, Text = "DUT Multiplexer Serial Port Setting", CloseOnConnect = Settings.Default.CloseSerialDialog };
             if (Settings.Default.DUTMultiplexerSerialPort != "")
                 DUTSelectSerialPortDialog.FindAndConnectPortByName(Settings.Default.DUTMultiplexerSerialPort);
+            if (DUTSelectSerialPortDialog.DeviceSerialPort.IsOpen)
+                MTKBCMHelper.SetSerialPort(DUTSelectSerialPortDialog.DeviceSerialPort, Logger, this);
             // One port and one programmer for each DUT setting, DUTSerialPort0 to DUTSerialPort8.
             for (int i = 0; i < 9; i++)
             {

@@ -26,6 +26,7 @@ namespace BravoNix.Tests
             StandIn = new DeviceStandIn(Path.Combine(Temp, "duts"), 3);
             StandIn.Start();
             Settings.Default.MTKSerialPort = StandIn.PortPath(2);
+            Settings.Default.DUTMultiplexerSerialPort = StandIn.BoardPath;
             Settings.Default.NumDUTs = 2;
             Settings.Default.DUTSerialPort0 = StandIn.PortPath(0) + ",115200";
             Settings.Default.DUTSerialPort1 = StandIn.PortPath(1) + ",115200";
@@ -233,6 +234,23 @@ namespace BravoNix.Tests
             Assert.Equal(2, Uploads.Length);
             Assert.Contains(",MTK,2,0,PASS,", Uploads[1]);
             Assert.EndsWith(" " + Engine.DUTSetupIDs[1] + " 00:A0:50:00:02:01", Uploads[1]);
+        }
+
+        [Fact]
+        public void GenricMTKBoardResetsEachDUTThroughTheMultiplexerConnectedAtStart()
+        {
+            Get<ComboBox>("ProgBoardComboBox").SelectedItem = ProgBoardParams.SupportedBoards.First(b => b.Name == "Genric MTK");
+            Call("LoadTest", true, SaveProgram(1));
+            List<string> Lines = new List<string>();
+            Get<LogManager>("Logger").OnLogPrint += Lines.Add;
+
+            Get<Button>("RunButton").PerformClick();
+            MTKTestManager Engine = Get<MTKTestManager>("MTKTestProgram");
+            Assert.True(DialogTests.WaitFor(() => Engine.TestProgramStatus == TestProgramState.Stopped && Get<Button>("RunButton").Enabled, 60000));
+
+            Assert.Contains(Lines, l => l.Contains("Reset DUT#1 to HCI"));
+            Assert.Contains(Lines, l => l.Contains("Reset DUT#2 to HCI"));
+            Assert.DoesNotContain(Lines, l => l.Contains("Multiplexor port is not Initialized"));
         }
 
         [Fact]
