@@ -247,7 +247,7 @@ namespace BravoNix
             BDASettingGroupBox.Enabled = GenBDACheckBox.Checked && (!KeepBDACheckBox.Checked);
             GenRandomBDACheckBox.Enabled = !Settings.Default.BDAManual;
             RandomBDAMaskTextBox.Enabled = !Settings.Default.BDAManual;
-            AutoIncrementBDACheckBox.Enabled = !Settings.Default.BDAManual;
+            AutoIncrementBDACheckBox.Enabled = !Settings.Default.BDAManual && !GenRandomBDACheckBox.Checked;
         }
 
         private void GenMFIDCheckBox_CheckedChanged(object sender, EventArgs e)

@@ -207,8 +207,8 @@ namespace BravoNix
 
             } while (ConfirmCnt > 0);
 
-            // When every confirmation fails, the value returned is the last reset's own result,
-            // not the confirmation outcome.
+            // When confirmations were asked for and every one failed, the reset counts as failed.
+            if (SoftResetConfirmCnt > 0) Res = false;
             if (Res == false)
             {
                 Log.PrintLog(Sender, "ResetDutToApp&Comfirm " + SoftResetConfirmCnt.ToString() + " Fail " + DutSPort.ToString(),
@@ -222,7 +222,7 @@ namespace BravoNix
         {
             if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
-                Log.PrintLog(Sender, "QueryResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
+                if (Log != null) Log.PrintLog(Sender, "QueryResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
                 return false;
             }
 
@@ -236,7 +236,7 @@ namespace BravoNix
             }
             
             int DutNum = GetDutNum(DutSPort, Log, Sender);
-            if (DutNum < 0)
+            if (DutNum <= 0)
             {
                 if (Log != null) Log.PrintLog(Sender, "QueryResetDutTo Fail. Failed to get DutNum of" + DutSPort.ToString() + " to " + StartupMode.ToString(), LogDetailLevel.LogEverything);
                 return false;
@@ -262,7 +262,7 @@ namespace BravoNix
             // assume that the gVELLELORHelperSPort is already opened
             if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
-                Log.PrintLog(Sender, "ResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
+                if (Log != null) Log.PrintLog(Sender, "ResetDutTo Fail. VELLELORHelper is not supported.", LogDetailLevel.LogRelevant);
                 return false;
             }
 
@@ -278,7 +278,7 @@ namespace BravoNix
             }
             
             int DutNum = GetDutNum(DutSPort, Log, Sender);
-            if (DutNum < 0)
+            if (DutNum <= 0)
             {
                 if (Log != null) Log.PrintLog(Sender, "ResetDutTo Fail. Failed to get DutNum of" + DutSPort.ToString() + " to " + StartupMode.ToString(), LogDetailLevel.LogEverything);
                 return false;
@@ -345,7 +345,7 @@ namespace BravoNix
 
             if (VELLELORDutProperties.Default.ModeSwitchMethod != VELLELORModeSwitchMethod.VELLELORHelper)
             {
-                Log.PrintLog(Sender, FuncStr + " Fail. VELLELORHelper reset is not supported.", LogDetailLevel.LogRelevant);
+                if (Log != null) Log.PrintLog(Sender, FuncStr + " Fail. VELLELORHelper reset is not supported.", LogDetailLevel.LogRelevant);
                 return false;
             }
 
@@ -361,6 +361,8 @@ namespace BravoNix
                     DutNums[i] = GetDutNum(DutSPort, Log, Sender);
                 else
                     DutNums[i] = i + 1;
+                // GetDutNum has logged why the port has no valid DUT number (0 would mean all DUTs).
+                if (DutNums[i] <= 0) return false;
 
                 ProgBoard ProgBoard = ProgBoard.GetInstance(ProgBoardPort, Log, ProgBoardParams.Default.Type);
 
@@ -379,8 +381,8 @@ namespace BravoNix
                         LogDetailLevel.LogRelevant);
             }
 
-            // This returns true whenever the mode switch and port checks pass. Per-DUT pin
-            // failures are only logged.
+            // This returns true whenever the mode switch, port and DUT number checks pass.
+            // Per-DUT pin failures are only logged.
             return true;
         }
     }

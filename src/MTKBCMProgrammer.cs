@@ -326,10 +326,11 @@ namespace BravoNix
             if (GenerateBDA && error != MTKTestError.NoError)
             {
                 // Return auto-gen BDA to pool if fails
-                if (BDAGenerator.IsValidBDA(ToBeProgrammedBDA) && !BDAGenerator.IsValidBDA(ProgrammedBDA) && BDAGenerator.BDAGen.AutoIncrementBDA)
+                if (!KeepOldBDAddr && BDAGenerator.IsValidBDA(ToBeProgrammedBDA) && !BDAGenerator.IsValidBDA(ProgrammedBDA) && BDAGenerator.BDAGen.AutoIncrementBDA)
                 {
-                    // The address goes back to the pool only when one was generated, never reached
-                    // ProgrammedBDA, and the generator hands out addresses by auto-increment.
+                    // The address goes back to the pool only when one was generated (not the
+                    // unit's own, read back with KeepOldBDAddr), never reached ProgrammedBDA, and
+                    // the generator hands out addresses by auto-increment.
                     Log.PrintLog(this, "Return auto-gen BDA to unused pool: " + BDAGenerator.GetTextFromByteArray(ToBeProgrammedBDA), LogDetailLevel.LogEverything);
                     BDAGenerator.BDAGen.ReturnBDA2Pool(ToBeProgrammedBDA);           
                 }
@@ -1657,7 +1658,8 @@ namespace BravoNix
             if (GenerateUUIDOOB)
             {
                 string uuid, oob;
-                if (!appFile.AddNewUUIDOOB(out uuid, out oob))
+                // Like BD_ADDR, UUID/OOB is patched only into a hex application, not an HCD file.
+                if (appFile == null || !appFile.AddNewUUIDOOB(out uuid, out oob))
                 {
                     Log.PrintLog(this, "Failed to Generate new UUID and OOB", LogDetailLevel.LogRelevant);
                     return false;

@@ -383,7 +383,7 @@ namespace BravoNix
                         PullCmd[0] |= 0xC0; /* Set Low */
                         break;
                     case PullState.High_HighZ:
-                        PullCmd[0] |= 0x21; /* TeirState, Set High */
+                        PullCmd[0] |= 0x41; /* TeirState, Set High */
 
                         break;
                     case PullState.Low_HighZ:

@@ -84,8 +84,6 @@ namespace BravoNix
             if (ValidTokensFileName == null || ValidTokensFileName.Length == 0) return 0;
             
             DBFileName = ValidTokensFileName; // Record file name.
-            // The save writes to this bare name, so it lands in the current working directory
-            // rather than beside DBFileName.
             FileName = Path.GetFileName(ValidTokensFileName);
 
             try
@@ -107,7 +105,7 @@ namespace BravoNix
                         if (fields.Length >= 3)
                         {
                             fields[0] = fields[0].Trim(TrimCharsOfCSV);
-                            fields[1] = fields[1].Trim(TrimCharsOfCSV);
+                            fields[1] = fields[1].Trim(TrimCharsOfCSV).Trim('{', '}'); // braced UUID as in the CSV format
                             fields[2] = fields[2].Trim(TrimCharsOfCSV);
 
                             if (IsValidUUID(fields[1]) && IsValidTokenB64(fields[2]))
@@ -164,7 +162,7 @@ namespace BravoNix
             {
                 // Overwrites the file with only the tokens still held, each field quoted. Load
                 // strips the quotes again.
-                file = new StreamWriter(FileName, false, System.Text.Encoding.ASCII);
+                file = new StreamWriter(DBFileName, false, System.Text.Encoding.ASCII);
                 lock (UUIDs)
                 {
                     for (int i = 0; i < UUIDs.Count; i++)

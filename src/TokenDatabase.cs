@@ -71,7 +71,8 @@ namespace BravoNix
 					for (; str != null; num++, str = streamReader.ReadLine())
 					{
 						// Rows are saved as quoted fields, so both the whole line and each field
-						// are trimmed of quotes. Row numbers in the log are zero-based.
+						// are trimmed of quotes, and the UUID of its braces ({...} as a GUID is
+						// written). Row numbers in the log are zero-based.
 						str = str.Trim(TokenDatabase.TrimCharsOfCSV);
 						string[] strArrays = str.Split(new char[] { ',' });
 						// Rows with fewer than three fields are skipped. Fields beyond the third
@@ -83,7 +84,7 @@ namespace BravoNix
 						else
 						{
 							strArrays[0] = strArrays[0].Trim(TokenDatabase.TrimCharsOfCSV);
-							strArrays[1] = strArrays[1].Trim(TokenDatabase.TrimCharsOfCSV);
+							strArrays[1] = strArrays[1].Trim(TokenDatabase.TrimCharsOfCSV).Trim('{', '}');
 							strArrays[2] = strArrays[2].Trim(TokenDatabase.TrimCharsOfCSV);
 							if (!TokenDatabase.IsValidUUID(strArrays[1]) || !TokenDatabase.IsValidTokenB64(strArrays[2]))
 							{

@@ -257,6 +257,7 @@ namespace BravoNix
             {
                 Buffer.BlockCopy(updateData, 0, decodedBytes, 4 + offset, updateData.Length);
             }
+            decodedBytes[4 + PayloadSize] = 0;
             decodedBytes[4 + PayloadSize] = (byte)(256 - SUM(decodedBytes));
 
             return true;
@@ -343,6 +344,7 @@ namespace BravoNix
                         return null;
                 }
 
+                LoadedHEXFiles.Add(newHexFwFile);
                 return newHexFwFile;
             }
         }
@@ -454,8 +456,8 @@ namespace BravoNix
 
             pNewHexFile.rowCount = 3;
             pNewHexFile.nonDataRowCount = 2;
-            pNewHexFile.maxWriteSize = 4;
-            pNewHexFile.totalPayloadSize = 4;
+            pNewHexFile.maxWriteSize = (byte)mfid.Length;
+            pNewHexFile.totalPayloadSize = (UInt32)mfid.Length;
             return pNewHexFile;
         }
 
@@ -531,9 +533,8 @@ namespace BravoNix
             }
 
             string SetupIDStream = GenStaticDataHexFileStr(DownloadAddress, GeneratedMFID, setupID, UUID, TokenB64);
-            // An empty string from the generator is not treated as an error. It returns a file
-            // with no rows.
-            if (SetupIDStream.Length > 0 && pNewHexFile.LoadHexStr(SetupIDStream, pNewHexFile.fileName) != 0)
+            // An empty string from the generator is an error, like text that fails to load.
+            if (SetupIDStream.Length == 0 || pNewHexFile.LoadHexStr(SetupIDStream, pNewHexFile.fileName) != 0)
             {
                 return null;
             }

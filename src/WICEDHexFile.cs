@@ -243,8 +243,8 @@ namespace BravoNix
             hexFile.pRows.Add(EndRow);
             // These are the address row and the end row; only the middle row carries data.
             hexFile.nonDataRowCount = 2;
-            hexFile.maxWriteSize = 4;
-            hexFile.totalPayloadSize = 4;
+            hexFile.maxWriteSize = (byte)MFIDAndSetupID.Length;
+            hexFile.totalPayloadSize = (UInt32)MFIDAndSetupID.Length;
             hexFile.LaunchAddress = DownloadAddress;
             return hexFile;
         }

@@ -90,6 +90,10 @@ namespace BravoNix.Tests
             MTKBCMProgrammer programmer = Programmer("CYBT-423028-02", "CYBT-423028-02 ProgKit", hcd);
             Assert.Equal(MTKTestError.NoError, programmer.RunTest());
             Assert.Equal(new byte[] { 9, 8, 7, 6 }, Memory(0, 0x00502000, 4));
+
+            // A new UUID/OOB goes only into a hex application: with an HCD file the item fails.
+            programmer.GenerateUUIDOOB = true;
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
         }
 
         [Fact]
@@ -114,6 +118,34 @@ namespace BravoNix.Tests
             Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
             Assert.Equal(0UL, programmer.ProgrammedBDA);
             Assert.Equal(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x10 }, BDAGenerator.BDAGen.GenBDA());
+
+            // The unit's own address, read back to be kept, is not put in the pool.
+            programmer.KeepOldBDAddr = true;
+            Assert.Equal(MTKTestError.TestFailed, programmer.RunTest());
+            Assert.StartsWith("Old BDA ", programmer.TestResult.Measured);
+            Assert.Equal(new byte[] { 0x00, 0xA0, 0x50, 0x00, 0x00, 0x11 }, BDAGenerator.BDAGen.GenBDA());
+        }
+
+        [Fact]
+        public void DUTResetFailsForAPortWithNoDUTNumberABoardWithNoHelperOrAnAppThatDoesNotAnswer()
+        {
+            VELLELORDutProperties.SelectDefaultDutProperties("CYBT-343026-01");
+            ProgBoardParams.SelectDefaultProgrammingBoard("CYBT-343026-01 ProgKit");
+            // Not one of the DUT ports: its DUT number 0 would mean all DUTs.
+            MTKSerialPort unknown = new MTKSerialPort(Fixture.Log) { PortName = "/nonexistent/dut" };
+            Assert.False(MTKBCMHelper.ResetDutTo(unknown, Fixture.Log, null, VELLELORStartupMode.HCI));
+            Assert.False(MTKBCMHelper.QueryResetDutTo(unknown, Fixture.Log));
+            Assert.False(MTKBCMHelper.PullModeSelectPinPrePostPowerSwitch(Fixture.Ports[0], unknown, Fixture.Log));
+
+            // The reset goes through, but the app never answers the confirmation.
+            Fixture.StandIn.Modules[0].Silent = true;
+            Assert.False(MTKBCMHelper.ResetDutToApp(Fixture.Ports[0], Fixture.Log, null, 1));
+
+            // With no reset helper on the board, each refuses, also when given no log.
+            ProgBoardParams.SelectDefaultProgrammingBoard("UART Adapter Board");
+            Assert.False(MTKBCMHelper.ResetDutTo(Fixture.Ports[0]));
+            Assert.False(MTKBCMHelper.QueryResetDutTo(Fixture.Ports[0]));
+            Assert.False(MTKBCMHelper.PullModeSelectPinPrePostPowerSwitch(Fixture.Ports[0], Fixture.Ports[0]));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace BravoNix.Tests
             string csv = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
             File.WriteAllLines(csv, new[] {
                 "\"1\",\"01234567-89ab-cdef-0123-456789abcdef\",\"" + Token + "\"",
-                "\"2\",\"11234567-89ab-cdef-0123-456789abcdef\",\"" + Token + "\"",
+                "\"2\",\"{11234567-89ab-cdef-0123-456789abcdef}\",\"" + Token + "\"",
                 "\"3\",\"not-a-uuid\",\"" + Token + "\"",
                 "\"4\",\"21234567-89ab-cdef-0123-456789abcdef\"" });
             BravoNix.Properties.Settings.Default.TokenCSVFile = csv;
@@ -30,6 +30,7 @@ namespace BravoNix.Tests
             Assert.True(db.ReturnTokenData(id, uuid, b64));
             Assert.True(db.GetTokenData(out id, out uuid, out b64));
             Assert.Equal("2", id);
+            Assert.Equal("11234567-89ab-cdef-0123-456789abcdef", uuid);
             db.Stop();
 
             string[] saved = File.ReadAllLines(csv);
