@@ -463,7 +463,7 @@ namespace BravoNix
 
         /// <summary>
         /// Writes the text lines into a zeroed 4 KB native buffer, and hexgen2.dll rewrites them in
-        /// place as hex text. Returns "" if the call throws.
+        /// place as hex text. Returns "" if the call throws or the text is longer than the buffer.
         /// </summary>
         private static string GenStaticDataHexFileStr(UInt32 DownloadAddress, int SetupCode, byte[] SetupID, string UUID, string TokenB64)
         {
@@ -488,6 +488,8 @@ namespace BravoNix
                 Marshal.Copy(ZeroFilled, 0, hDataBuffer, bufSize);
 
                 byte[] SetupData = System.Text.Encoding.ASCII.GetBytes(SetupContent);
+                if (SetupData.Length > bufSize)
+                    throw new ArgumentException("Setup text is longer than the buffer.");
                 Marshal.Copy(SetupData, 0, hDataBuffer, SetupData.Length);
 
                 var retLen = GenStaticHexStr(hDataBuffer, bufSize);

@@ -274,6 +274,10 @@ namespace BravoNix
                 // adds no terminator.
                 Marshal.Copy(new byte[buf_size], 0, pBuf, buf_size);
                 byte[] str_bin = Encoding.ASCII.GetBytes(hstr);
+                if (str_bin.Length > buf_size)
+                {
+                    throw new ArgumentException("Setup text is longer than the buffer.");
+                }
                 Marshal.Copy(str_bin, 0, pBuf, str_bin.Length);
                 int resultLen = GenStaticHexStr(pBuf, buf_size);
                 byte[] outBuf = new byte[resultLen];

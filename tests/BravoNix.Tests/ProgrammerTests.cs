@@ -184,6 +184,13 @@ namespace BravoNix.Tests
             Assert.Equal(MTKTestError.NoError, programAll.RunTest());
             Assert.Contains(" Old-Token ", programAll.TestResult.Measured);
             Assert.Equal(staticData, Memory(0, 0x005FF000, 282));
+
+            // A token whose text does not fit the 4 KB static data buffer fails the item.
+            csv = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
+            File.WriteAllText(csv, "8,01234567-89ab-cdef-0123-456789abcdef," + Convert.ToBase64String(new byte[3200]) + "\n");
+            Properties.Settings.Default.TokenCSVFile = csv;
+            programAll.GenerateMFID = 1 | 4 | 8;
+            Assert.Equal(MTKTestError.TestFailed, programAll.RunTest());
         }
 
         [Fact]
