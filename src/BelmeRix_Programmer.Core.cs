@@ -10,7 +10,7 @@ using BravoNix.Properties;
 namespace BravoNix
 {
     /// <summary>
-    /// The main window's parts, its start-up, and the jobs that join its controls to the test
+    /// The main window's parts, its start-up, and the code that joins its controls to the test
     /// program engine (MTKTestProgram).
     /// </summary>
     public partial class BelmeRix_Programmer : Form
