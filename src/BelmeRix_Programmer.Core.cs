@@ -33,7 +33,7 @@ namespace BravoNix
         private SerialPortSettingsDialog DUTSelectSerialPortDialog;
         private List<MTKSerialPort> DUTSerialPorts = new List<MTKSerialPort>();
         private List<MTKBCMProgrammer> DUTProgrammers = new List<MTKBCMProgrammer>();
-        private List<MTKTestStatus>[] DUT_TestStatus = new List<MTKTestStatus>[16];
+        private List<MTKTestStatus>[] DUT_TestStatus = new List<MTKTestStatus>[MTKTestManager.MaxDUTs];
         private MTKTestManager MTKTestProgram;
         private PreferencesDialog MTKPreferences;
         private BelmeRixProgSplashScreen SplashScreen;
@@ -78,7 +78,7 @@ namespace BravoNix
             MTKSerialPortDialog.DeviceSerialPort.MTKHost = true;
             MTKSerialPortDialog.OnHostConnectionStatusChange += MTKSerialPortDialog_OnHostConnectionStatusChange;
             DUTSerialPortDialog = new SerialPortSettingsDialog(Logger) { ID = 2, Text = "DUT Serial Port Setting", CheckDUTPresence = true, SerialPortType = PortType.DUT, AutoVerifyON = true, CloseOnConnect = Settings.Default.CloseSerialDialog };
-            DUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
+            DUTSerialPortDialog.OnDUTConnectionStatusChange += DUTSerialPortDialog_OnDUTConnectionStatusChange;
             DUTSelectSerialPortDialog = new SerialPortSettingsDialog(Logger) { ID = 3, Text = "DUT Multiplexer Serial Port Setting", CloseOnConnect = Settings.Default.CloseSerialDialog };
             if (Settings.Default.DUTMultiplexerSerialPort != "")
                 DUTSelectSerialPortDialog.FindAndConnectPortByName(Settings.Default.DUTMultiplexerSerialPort);
@@ -157,7 +157,7 @@ namespace BravoNix
         /// </summary>
         private void OnTestProgramFileChanged()
         {
-            DUT_TestStatus = new List<MTKTestStatus>[16];
+            DUT_TestStatus = new List<MTKTestStatus>[MTKTestManager.MaxDUTs];
             RefreshGUIByTestItem(null);
             PopulateTestInfo(MTKTestProgram.TestProgram);
             Text = "BravoNix Programmer" + (MTKTestProgram.IsFileLoaded ? " - " + MTKTestProgram.TestFileName : "");
@@ -302,7 +302,7 @@ namespace BravoNix
             RunCount++;
             Logger.EnableTestResultLogging = Settings.Default.AutoLogTests;
             MTKTestProgram.IgnoreDUT = Settings.Default.IgnoreDUTs;
-            DUT_TestStatus = new List<MTKTestStatus>[16];
+            DUT_TestStatus = new List<MTKTestStatus>[MTKTestManager.MaxDUTs];
             for (int i = 0; i < Settings.Default.NumDUTs; i++)
             {
                 DUTInfoDataGridView.Rows[i].Cells[DUTGridColName_Status].Value = "Queued";

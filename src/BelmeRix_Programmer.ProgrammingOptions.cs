@@ -271,7 +271,7 @@ namespace BravoNix
         #endregion FormResizeControl
 
         #region SerialPortDialogEventhandlers
-        void MTKSerialPortDialog_OnDUTConnectionStatusChange(string ConnStatus)
+        void DUTSerialPortDialog_OnDUTConnectionStatusChange(string ConnStatus)
         {
             // Status strings other than CONNECTED and DISCONNECTED are ignored.
             if (ConnStatus == "CONNECTED")

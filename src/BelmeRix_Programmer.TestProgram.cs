@@ -244,7 +244,7 @@ namespace BravoNix
                     if (VerifyParams && !CheckTestItem(ref ProgAll))
                     {
                         MTKTestProgram.TestProgramEdited();
-                        ToggleComponentsByRunningStatus(10, ToogleAction.TestProgramChanged);
+                        ToggleComponentsByRunningStatus(RunningState.DEFAULT_EDITABLE, ToogleAction.TestProgramChanged);
                     }
                 }
             }
@@ -300,7 +300,7 @@ namespace BravoNix
                 SaveTestProgramAsMenuItem.Enabled = true;
                 // The per-DUT status lists are replaced, dropping status from the previous
                 // program. The array has 16 slots, so DUT indices must stay below 16.
-                DUT_TestStatus = new List<MTKTestStatus>[16];
+                DUT_TestStatus = new List<MTKTestStatus>[MTKTestManager.MaxDUTs];
                 PopulateTestInfo(MTKTestProgram.TestProgram); // Set the items to the test grid.
             }
             RestoreAppStatus();
@@ -446,8 +446,7 @@ namespace BravoNix
         {
             if (InvokeRequired)
             {
-                SetVoidCallback callback = new SetVoidCallback(HandleStop);
-                this.Invoke(callback, new object[] { });
+                this.Invoke(new SetVoidCallback(HandleStop), new object[] { });
             }
             else
             {
@@ -544,9 +543,9 @@ namespace BravoNix
                 if (!DUTSelectSerialPortDialog.DeviceSerialPort.IsOpen)
                 {
                     Logger.PrintLog(this, "DUT Multiplexer not connected.", LogDetailLevel.LogRelevant);
-                    DialogResult Temp = DialogResult.None;
-                    this.Invoke(new MethodInvoker(delegate () { Temp = DUTSelectSerialPortDialog.ShowDialog(); }));//For connecting the DUT Multiplexer Mod for the Anritsu Test.
-                    if (Temp == DialogResult.Cancel)
+                    DialogResult MultiplexerDialogResult = DialogResult.None;
+                    this.Invoke(new MethodInvoker(delegate () { MultiplexerDialogResult = DUTSelectSerialPortDialog.ShowDialog(); }));//For connecting the DUT Multiplexer Mod for the Anritsu Test.
+                    if (MultiplexerDialogResult == DialogResult.Cancel)
                     {
                         StopTests();
                         ClearDUT = false;
@@ -590,16 +589,16 @@ namespace BravoNix
             // Per-DUT logging skips DUTs marked as ignored. For example, DUT index 2 that passed
             // gives "PASS_DUT#3_<ID>_Results". A null ID cell adds nothing to the name.
             if (Properties.Settings.Default.AutoLogTestsSetting == "DUT" &&
-                MTKTestProgram.DUTOverallTestErrors[(int)CurrentDUT] != MTKTestError.IgnoringDUT)
+                MTKTestProgram.DUTOverallTestErrors[CurrentDUT] != MTKTestError.IgnoringDUT)
             {
                 string logFileName = "DUT#" + (CurrentDUT + 1).ToString() + "_"
                     + DUTInfoDataGridView.Rows[CurrentDUT].Cells[1].Value?.ToString() + "_Results";
-                if (MTKTestProgram.DUTOverallTestErrors[(int)CurrentDUT] == MTKTestError.NoError)
+                if (MTKTestProgram.DUTOverallTestErrors[CurrentDUT] == MTKTestError.NoError)
                     logFileName = "PASS_" + logFileName;
                 else
                     logFileName = "FAIL_" + logFileName;
                 logFileName = Logger.GenerateTestResultsFileName(logFileName);
-                Logger.LogTestResults(logFileName, MTKTestProgram.CollectTestResults((int)CurrentDUT));
+                Logger.LogTestResults(logFileName, MTKTestProgram.CollectTestResults(CurrentDUT));
             }
         }
 
@@ -613,7 +612,7 @@ namespace BravoNix
 
         private void MTKTestProgram_OnNextTest(int CurrentTest)
         {
-            string temp;
+            string DUTIndexHex;
             // Shown 1-based, e.g. index 2 of 7 tests reads "Running test 3/7".
             BackupAndApplyAppStatus("Running test " + (CurrentTest + 1).ToString() + "/" + MTKTestProgram.TestProgram.Count.ToString());
 
@@ -673,8 +672,8 @@ namespace BravoNix
                         int output = 0;
                         // The DUT index is sent as one hex digit, e.g. DUT 10 sends "A" and DUT 15
                         // sends "F". Indices 0 to 15 give one character; 16 would send "10".
-                        temp = (MTKTestProgram.CurrentDUT).ToString("X1");
-                        this.Invoke(new MethodInvoker(delegate () { DUTSelectSerialPortDialog.DeviceSerialPort.Write(temp); }));
+                        DUTIndexHex = (MTKTestProgram.CurrentDUT).ToString("X1");
+                        this.Invoke(new MethodInvoker(delegate () { DUTSelectSerialPortDialog.DeviceSerialPort.Write(DUTIndexHex); }));
                         try
                         {
                             Thread.Sleep(10);

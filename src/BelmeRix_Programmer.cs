@@ -313,7 +313,7 @@ namespace BravoNix
             TempDUTSerialPortDialog.SerialPortType = PortType.DUT;
             TempDUTSerialPortDialog.CloseOnConnect = global::BravoNix.Properties.Settings.Default.CloseSerialDialog;
             TempDUTSerialPortDialog.AutoVerifyON = true;
-            TempDUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
+            TempDUTSerialPortDialog.OnDUTConnectionStatusChange += DUTSerialPortDialog_OnDUTConnectionStatusChange;
 
             /**  SerialPortSettingsDialog.OnDUTConnectionStatusChange Event Invocation **/
             DUTsMenuItem.DropDownItems.Clear();
@@ -354,7 +354,7 @@ namespace BravoNix
                 TempDUTSerialPortDialog.StopCheckingConnectionStatus();
             }
 
-            TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= MTKSerialPortDialog_OnDUTConnectionStatusChange;
+            TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= DUTSerialPortDialog_OnDUTConnectionStatusChange;
 
             // Ports for DUT slots above the configured count are closed. This assumes
             // DUTSerialPorts holds at least 8 entries. A failure on one port is ignored so the
@@ -394,11 +394,10 @@ namespace BravoNix
 
         void DUTMenuItem_Click(object sender, EventArgs e)
         {
-            String senderStr = sender.ToString();
             // ToolStripItem.ToString() returns the item's Text, built as "<DUT number>: <port>"
             // when the menu item is created. The number before the colon is 1-based, so "3: COM5"
             // selects DUTNo 2. Changing that text format breaks this parse.
-            int DUTNo = int.Parse(senderStr.Split(new char[] { ':' })[0]) - 1;
+            int DUTNo = int.Parse(sender.ToString().Split(new char[] { ':' })[0]) - 1;
 
             SerialPortSettingsDialog TempDUTSerialPortDialog = new SerialPortSettingsDialog(Logger);
             TempDUTSerialPortDialog.ID = 65;
@@ -407,7 +406,7 @@ namespace BravoNix
             TempDUTSerialPortDialog.SerialPortType = PortType.DUT;
             TempDUTSerialPortDialog.CloseOnConnect = global::BravoNix.Properties.Settings.Default.CloseSerialDialog;
             TempDUTSerialPortDialog.AutoVerifyON = true;
-            TempDUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
+            TempDUTSerialPortDialog.OnDUTConnectionStatusChange += DUTSerialPortDialog_OnDUTConnectionStatusChange;
 
             TempDUTSerialPortDialog.DeviceSerialPort = DUTSerialPorts[DUTNo];
 
@@ -427,7 +426,7 @@ namespace BravoNix
             }
 
             TempDUTSerialPortDialog.StopCheckingConnectionStatus();
-            TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= MTKSerialPortDialog_OnDUTConnectionStatusChange;
+            TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= DUTSerialPortDialog_OnDUTConnectionStatusChange;
         }
 
         private string GetDUTSerialPortSettings(int DUTNumber)
@@ -557,7 +556,7 @@ namespace BravoNix
                         TempDUTSerialPortDialog.SerialPortType = PortType.DUT;
                         TempDUTSerialPortDialog.CloseOnConnect = global::BravoNix.Properties.Settings.Default.CloseSerialDialog;
                         TempDUTSerialPortDialog.AutoVerifyON = true;
-                        TempDUTSerialPortDialog.OnDUTConnectionStatusChange += MTKSerialPortDialog_OnDUTConnectionStatusChange;
+                        TempDUTSerialPortDialog.OnDUTConnectionStatusChange += DUTSerialPortDialog_OnDUTConnectionStatusChange;
 
                         TempDUTSerialPortDialog.DeviceSerialPort = DUTSerialPorts[e.RowIndex];
 
@@ -576,7 +575,7 @@ namespace BravoNix
                         }
 
                         TempDUTSerialPortDialog.StopCheckingConnectionStatus();
-                        TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= MTKSerialPortDialog_OnDUTConnectionStatusChange;
+                        TempDUTSerialPortDialog.OnDUTConnectionStatusChange -= DUTSerialPortDialog_OnDUTConnectionStatusChange;
                         return;
                     }
                 }
@@ -658,7 +657,7 @@ namespace BravoNix
         {
             // Stays true unless a save is tried and fails. Entering supervisor mode never sets it
             // to false, so the call at the end recurses at most once.
-            Boolean Cancelled = true;
+            Boolean Saved = true;
             // The test program gets the mode before the menus change, so both agree while the
             // checks below run.
             MTKTestProgram.SupervisorMode = SupervisoryModeEnabled;
@@ -706,7 +705,7 @@ namespace BravoNix
                 {
                     if (MessageBox.Show(MTKTestProgram.TestFileName + " - not saved. Do you want to save this file before exiting Supervisor mode?", "Information", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                     {
-                        Cancelled = SaveTest(false);
+                        Saved = SaveTest(false);
                     }
                     else
                     {
@@ -718,7 +717,7 @@ namespace BravoNix
                 ApplicationMode.BackColor = DefaultApplicationModeColor;
             }
 
-            if (Cancelled == false) //Saving failed, stay in supervisor mode
+            if (Saved == false) //Saving failed, stay in supervisor mode
             {
                 SupervisoryMode(true);
             }
