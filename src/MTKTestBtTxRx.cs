@@ -212,7 +212,7 @@ namespace BravoNix
                 return 1;
             }
 
-            if (DoHardResetDut && VELLELORDutProperties.Default.ModeSwitchMethod == 0 && VELLELORDutProperties.Default.NvType != 0)
+            if (DoHardResetDut && VELLELORDutProperties.Default.ModeSwitchMethod == VELLELORModeSwitchMethod.VELLELORHelper && VELLELORDutProperties.Default.NvType != 0)
             {
                 VELLELORChipModel ChipModel = VELLELORDutProperties.Default.ChipModel;
                 if (ChipModel == VELLELORChipModel.VELLELOR20719 || ChipModel == VELLELORChipModel.VELLELOR20706)
@@ -268,7 +268,7 @@ namespace BravoNix
             {
                 // After a failure, the DUT is put back into app mode so that later test steps can
                 // reach it.
-                if (VELLELORDutProperties.Default.ModeSwitchMethod == 0 && VELLELORDutProperties.Default.NvType != 0)
+                if (VELLELORDutProperties.Default.ModeSwitchMethod == VELLELORModeSwitchMethod.VELLELORHelper && VELLELORDutProperties.Default.NvType != 0)
                 {
                     MTKBCMHelper.ResetDutToApp(DUTPort, Log, this, IsTheLastTestCaseThatNeedRunInAppMode ? 0 : 2, 0);
                 }
@@ -300,7 +300,7 @@ namespace BravoNix
         private void AddTxRxCmdPair(byte Frequency, byte Logical_Channel)
         {
             HCIDefs.HCI_CMD_TX_TEST TxCmd = new HCIDefs.HCI_CMD_TX_TEST();
-            TxCmd.Header.UartPrefix = 1;
+            TxCmd.Header.UartPrefix = HCIDefs.HCI_UART_PREFIX_COMMAND;
             TxCmd.Header.OpCode = 0xFC51;
             TxCmd.Header.Size = 16;
             TxCmd.Hopping_Mode = 1;
@@ -317,7 +317,7 @@ namespace BravoNix
             TxRxTestCmdPairs.Add(CmdBytes);
 
             HCIDefs.HCI_CMD_RX_TEST RxCmd = new HCIDefs.HCI_CMD_RX_TEST();
-            RxCmd.Header.UartPrefix = 1;
+            RxCmd.Header.UartPrefix = HCIDefs.HCI_UART_PREFIX_COMMAND;
             RxCmd.Header.OpCode = 0xFC52;
             RxCmd.Header.Size = 14;
             // This report period and the packet length of 100 set here are defaults only;
@@ -458,7 +458,7 @@ namespace BravoNix
 
         protected byte[] HCIReadEvent(MTKSerialPort SPort, byte ExpectedEvtCode, byte LESubCode, int ReadTimeout)
         {
-            byte[] Packet = HCISupport.ReadAPacketUntilTimeout(SPort, Log, this, 4, ReadTimeout);
+            byte[] Packet = HCISupport.ReadAPacketUntilTimeout(SPort, Log, this, HCIDefs.HCI_UART_PREFIX_EVENT, ReadTimeout);
             if (Packet == null)
             {
                 Log.PrintLog(this, "No specified event (EventCode = " + ExpectedEvtCode.ToString("X02") + ") on stage " + Stage.ToString() + "-" + CurrentTxRxStage.ToString(), LogDetailLevel.LogRelevant);
@@ -494,19 +494,17 @@ namespace BravoNix
             string CmdName;
             if (Cmd[1] == 0x51)
             {
-                if ((int)Log.LogDetails >= 3)
+                if (Log.LogDetails >= LogDetailLevel.LogEverything)
                 {
-                    HCIDefs.HCI_CMD_TX_TEST TxCmd = HCISupport.BytesToStruct<HCIDefs.HCI_CMD_TX_TEST>(Cmd, 0, Cmd.Length);
-                    DumpTxTestCmd(Log, Sender, TxCmd);
+                    DumpTxTestCmd(Log, Sender, HCISupport.BytesToStruct<HCIDefs.HCI_CMD_TX_TEST>(Cmd, 0, Cmd.Length));
                 }
                 CmdName = "Tx_Test Command";
             }
             else if (Cmd[1] == 0x52)
             {
-                if ((int)Log.LogDetails >= 3)
+                if (Log.LogDetails >= LogDetailLevel.LogEverything)
                 {
-                    HCIDefs.HCI_CMD_RX_TEST RxCmd = HCISupport.BytesToStruct<HCIDefs.HCI_CMD_RX_TEST>(Cmd, 0, Cmd.Length);
-                    DumpRxTestCmd(Log, Sender, RxCmd);
+                    DumpRxTestCmd(Log, Sender, HCISupport.BytesToStruct<HCIDefs.HCI_CMD_RX_TEST>(Cmd, 0, Cmd.Length));
                 }
                 CmdName = "Rx_Test Command";
             }
@@ -519,11 +517,11 @@ namespace BravoNix
             // This is the expected Command Complete event for vendor opcode 0xFCxx with a status
             // of 0; byte 3 (the packet count) is taken from the reply, so only the other bytes
             // must match.
-            byte[] ExpectedEvent = new byte[] { 0x04, 0x0E, 0x04, 0x01, Cmd[1], 0xFC, 0x00 };
+            byte[] ExpectedEvent = new byte[] { HCIDefs.HCI_UART_PREFIX_EVENT, HCIDefs.HCI_COMMAND_COMPLETE_EVT, 0x04, 0x01, Cmd[1], 0xFC, HCIDefs.HCI_SUCCESS };
             if (HCISupport.WriteHCICmd(SPort, Log, Sender, Cmd, 20, true))
             {
                 // The reply is read with a fixed 500 ms timeout, whatever report period is in use.
-                byte[] Response = HCISupport.ReadAPacketUntilTimeout(SPort, Log, Sender, 4, 500);
+                byte[] Response = HCISupport.ReadAPacketUntilTimeout(SPort, Log, Sender, HCIDefs.HCI_UART_PREFIX_EVENT, 500);
                 if (Response != null && Response.Length == ExpectedEvent.Length)
                 {
                     ExpectedEvent[3] = Response[3];
@@ -542,7 +540,7 @@ namespace BravoNix
         {
             // Only an event with size 33 and sub-code 7 is taken as statistics, so the good-packet
             // count is never read from any other event.
-            if (RxTestStat.Header.Size == 33 && RxTestStat.EvtSubCode == 7)
+            if (RxTestStat.Header.Size == 33 && RxTestStat.EvtSubCode == HCIDefs.HCI_VENDOR_RX_TEST_STATISTICS_EVT)
             {
                 if (Log.LogDetails >= LogLevel)
                 {
@@ -630,7 +628,7 @@ namespace BravoNix
                     // An event code of 0xFF is checked here only for being nonzero, so any event
                     // is returned. Events of the wrong length are logged and skipped until the
                     // deadline passes.
-                    byte[] Event = HCIReadEvent(RxPort, 0xFF, 0, ReportPeriod);
+                    byte[] Event = HCIReadEvent(RxPort, HCIDefs.HCI_VENDOR_SPECIFIC_EVT, 0, ReportPeriod);
                     if (Event == null)
                     {
                         // A null return means no packet arrived within one report period. This

@@ -42,13 +42,13 @@ namespace BravoNix
             // Values from the test must lie within 0..65535, or setting Value throws
             // ArgumentOutOfRangeException, since each control's Minimum is 0 and its Maximum is
             // 65535.
-            PKTCNTNumericUpDown.Value       = (decimal)BtTxRxTest.PacketCount;
-            PKTLENNumericUpDown.Value       = (decimal)BtTxRxTest.PacketLength;
-            TimeoutNumericUpDown.Value      = (decimal)BtTxRxTest.RecvStatEvtTimeMs;
+            PKTCNTNumericUpDown.Value       = BtTxRxTest.PacketCount;
+            PKTLENNumericUpDown.Value       = BtTxRxTest.PacketLength;
+            TimeoutNumericUpDown.Value      = BtTxRxTest.RecvStatEvtTimeMs;
             // Bit 0 selects channel 00, bit 1 channel 39 and bit 2 channel 78.
-            Channel00CheckBox.Checked = (BtTxRxTest.TestItemsMask & 1) != 0;
-            Channel39CheckBox.Checked = (BtTxRxTest.TestItemsMask & 2) != 0;
-            Channel78CheckBox.Checked = (BtTxRxTest.TestItemsMask & 4) != 0;
+            Channel00CheckBox.Checked = (BtTxRxTest.TestItemsMask & MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_0) != 0;
+            Channel39CheckBox.Checked = (BtTxRxTest.TestItemsMask & MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39) != 0;
+            Channel78CheckBox.Checked = (BtTxRxTest.TestItemsMask & MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_78) != 0;
             base.OnLoad(e);
         }
 
@@ -61,11 +61,11 @@ namespace BravoNix
             // channels 00 and 78 gives 1 | 4 = 5.
             BtTxRxTest.TestItemsMask = 0;
             if (Channel00CheckBox.Checked)
-                BtTxRxTest.TestItemsMask |= 1;
+                BtTxRxTest.TestItemsMask |= MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_0;
             if (Channel39CheckBox.Checked)
-                BtTxRxTest.TestItemsMask |= 2;
+                BtTxRxTest.TestItemsMask |= MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_39;
             if (Channel78CheckBox.Checked)
-                BtTxRxTest.TestItemsMask |= 4;
+                BtTxRxTest.TestItemsMask |= MTKTestBtTxRx.TEST_ACL_EDR_CHANNEL_78;
             DialogResult = DialogResult.OK;
             Close();
         }

@@ -169,8 +169,7 @@ namespace BravoNix
                 return "DISCONNECTED";
             if (!(CheckDUTPresence && AutoVerifyON))
                 return "CONNECTED";
-            bool Answered = HCISupport.Reset(SPort, Log, this, 0);
-            return Answered ? "CONNECTED" : "DISCONNECTED";
+            return HCISupport.Reset(SPort, Log, this, 0) ? "CONNECTED" : "DISCONNECTED";
         }
 
         /// <summary>
