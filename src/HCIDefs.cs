@@ -587,7 +587,7 @@ namespace BravoNix
         public const UInt16 HCI_CONTROL_HK_COMMAND_WRITE = 0xFE02;   // Write housekeeping item
         public const UInt16 HCI_CONTROL_HK_COMMAND_LIST = 0xFE03;   // list of tokens
         public const UInt16 HCI_CONTROL_HK_COMMAND_FACTORY_RESET = 0xFE04;   // factory reset request
-        public const UInt16 HCI_CONTROL_HK_COMMAND_GET_TOKEN = 0xFE05;   // fetch Vendor Scopacific chip data
+        public const UInt16 HCI_CONTROL_HK_COMMAND_GET_TOKEN = 0xFE05;   // fetch Vendor Specific chip data
 
         /// <summary>
         /// Event codes reuse the command numbers, for example 0xFE01 in both sets. Only the
@@ -596,7 +596,7 @@ namespace BravoNix
         public const UInt16 HCI_CONTROL_HK_EVENT_READ_RESPONSE = 0xFE01;   // Response to read housekeeping  item
         public const UInt16 HCI_CONTROL_HK_EVENT_UPDATE = 0xFE02;   // Write housekeeping item
         public const UInt16 HCI_CONTROL_HK_EVENT_LIST_ITEM = 0xFE03;   // Item found using list token
-        public const UInt16 HCI_CONTROL_HK_EVENT_TOKEN_DATA = 0xFE04;   // Vendor Scopacific Chip Data Event
+        public const UInt16 HCI_CONTROL_HK_EVENT_TOKEN_DATA = 0xFE04;   // Vendor Specific Chip Data Event
 
         /// <summary>
         /// These are separate bits, so START and END can be set together (0x03) for data that fits

@@ -102,7 +102,7 @@ namespace BravoNix
                     return false;
                 DateTime Deadline = DateTime.Now.AddMilliseconds(1000);
                 byte[] Evt;
-                while ((Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, 4, (int)Math.Max(1, (Deadline - DateTime.Now).TotalMilliseconds))) != null)
+                while ((Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, HCIDefs.HCI_UART_PREFIX_EVENT, (int)Math.Max(1, (Deadline - DateTime.Now).TotalMilliseconds))) != null)
                 {
                     // The packet count byte is whatever the module reports.
                     if (Evt.Length == Expected.Length)
@@ -187,7 +187,7 @@ namespace BravoNix
             byte[] Expected = { 0x04, 0x0E, (byte)(Len + 4), 0x01, 0x4D, 0xFC, 0x00 };
             if (!WriteHCICmd(SPort, Log, Sender, Cmd, 20, true))
                 return null;
-            byte[] Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, 4, 1000);
+            byte[] Evt = ReadAPacketUntilTimeout(SPort, Log, Sender, HCIDefs.HCI_UART_PREFIX_EVENT, 1000);
             if (Evt == null || Evt.Length != Len + 7 || MemCmp(Expected, Evt, Expected.Length) != 0)
                 return null;
             byte[] Data = new byte[Len];

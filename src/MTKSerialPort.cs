@@ -119,7 +119,7 @@ namespace BravoNix
             byte[] Expected = { 0x04, 0x0E, 0x0A, 0x01, 0x09, 0x10, 0x00 };
             if (!HCISupport.WriteHCICmd(this, Log, this, Cmd, 20, true))
                 return null;
-            byte[] Evt = HCISupport.ReadAPacketUntilTimeout(this, Log, this, 4, 1000);
+            byte[] Evt = HCISupport.ReadAPacketUntilTimeout(this, Log, this, HCIDefs.HCI_UART_PREFIX_EVENT, 1000);
             if (Evt == null || Evt.Length != 13 || HCISupport.MemCmp(Expected, Evt, Expected.Length) != 0)
                 return null;
             byte[] BDAddr = new byte[6];
@@ -137,7 +137,7 @@ namespace BravoNix
             Buffer.BlockCopy(BDAddr, 0, Cmd, 4, 6);
             if (!HCISupport.WriteHCICmd(this, Log, this, Cmd, 20, true))
                 return false;
-            byte[] Evt = HCISupport.ReadAPacketUntilTimeout(this, Log, this, 4, 1000);
+            byte[] Evt = HCISupport.ReadAPacketUntilTimeout(this, Log, this, HCIDefs.HCI_UART_PREFIX_EVENT, 1000);
             return Evt != null && HCISupport.MemCmp(Expected, Evt) == 0;
         }
 

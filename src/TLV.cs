@@ -38,23 +38,23 @@ namespace BravoNix
         {
             // value must hold at least length bytes. Org form keeps only the low byte of length,
             // so org entries must stay at or under 255 bytes.
-            byte[] x = new byte[length + 3];
-            Buffer.BlockCopy(this.value, 0, x, 3, this.length);
-            x[0] = this.item;
+            byte[] bytes = new byte[length + 3];
+            Buffer.BlockCopy(this.value, 0, bytes, 3, this.length);
+            bytes[0] = this.item;
             if (isAppTlv)
             {
-                x[1] = (byte)((this.length >> 0) & 0xFF);
-                x[2] = (byte)((this.length >> 8) & 0xFF);
+                bytes[1] = (byte)((this.length >> 0) & 0xFF);
+                bytes[2] = (byte)((this.length >> 8) & 0xFF);
             }
             else
             {
-                x[1] = this.groupId;
-                x[2] = (byte)this.length;
+                bytes[1] = this.groupId;
+                bytes[2] = (byte)this.length;
             }
-            return x;        
+            return bytes;        
         }
         public UInt16 Size() { return (UInt16)(this.length + 3); }
-        public Boolean IsTerminater() { return (this.length==0 && this.item == 0xFE); }
+        public Boolean IsTerminater() { return (this.length==0 && this.item == ORGTLV_TERMINATE_ITEM); }
         public Boolean IsBDA() { return (this.length == 6 && ((this.isAppTlv && this.item == APPTLV_BDA_ITEM) || (!this.isAppTlv && this.groupId == ORGTLV_BDA_GROUP && this.item == ORGTLV_BDA_ITEM))); }
         public Boolean IsOOB() { return (this.length == 16 && this.isAppTlv && this.item == APPTLV_OOB_ITEM); }
         public Boolean IsUUID() { return (this.length == 16 && this.isAppTlv && this.item == APPTLV_UUID_ITEM); }

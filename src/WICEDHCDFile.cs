@@ -107,20 +107,20 @@ namespace BravoNix
         /// </summary>
         public static string FormatString(byte[] Buf, int Count = -1)
         {
-            string b = string.Empty;
+            string text = string.Empty;
             int index = 0;
             if (Count < 0)
                 Count = Buf.Length;
 
-            foreach (byte c in Buf)
+            foreach (byte value in Buf)
             {
                 if (index >= Count) break;
-                b += c.ToString("X02");
-                b += " ";
+                text += value.ToString("X02");
+                text += " ";
                 index++;
             }
-            b = b.TrimEnd(' ');
-            return b;
+            text = text.TrimEnd(' ');
+            return text;
         }
 
         WICEDHCDFile()
@@ -194,12 +194,12 @@ namespace BravoNix
                     // Header 4C FC 0A with 10 payload bytes becomes a 14-byte row: 01 4C FC 0A
                     // followed by the payload.
                     row = new byte[4 + paybuf.Length];
-                    row[0] = 0x01;//Write HCD, padding for HCI_Command_Packet
+                    row[0] = HCIDefs.HCI_UART_PREFIX_COMMAND;//Write HCD, padding for HCI_Command_Packet
                     Buffer.BlockCopy(bytes, 0, row, 1, bytes.Length);
                     Buffer.BlockCopy(paybuf, 0, row, 4, paybuf.Length);
 
                     // Counts payload bytes only, not the 0x01 prefix or the header.
-                    this.totalPayloadSize += (int)paybuf.Length;
+                    this.totalPayloadSize += paybuf.Length;
 
                     pRows.Add(row);
 
@@ -234,7 +234,7 @@ namespace BravoNix
         {
             for(int r = 0;r<rowCount;r++)
             {
-                Console.WriteLine(FormatString(((byte[])GetRow(r))));
+                Console.WriteLine(FormatString(GetRow(r)));
             }
         }
 
@@ -275,21 +275,21 @@ namespace BravoNix
 
             for (len = 0, bytesCount = 0; len < str.Length && str[len] != '\0' && str[len] != '\n' && str[len] != '\a' && bytesCount < decodedBytes.Length; len++)
             {
-                byte cBeHex = (byte)str[len];
-                if ((byte)'0' <= cBeHex && cBeHex <= '9') cBeHex -= (byte)'0';
-                else if (cBeHex >= 'a' && cBeHex <= 'f') cBeHex -= (byte)'a' - 0xA;
-                else if (cBeHex >= 'A' && cBeHex <= 'F') cBeHex -= (byte)'A' - 0xA;
+                byte nibble = (byte)str[len];
+                if ((byte)'0' <= nibble && nibble <= '9') nibble -= (byte)'0';
+                else if (nibble >= 'a' && nibble <= 'f') nibble -= (byte)'a' - 0xA;
+                else if (nibble >= 'A' && nibble <= 'F') nibble -= (byte)'A' - 0xA;
                 else return -1;
 
                 if (len % 2 != 0)
                 {
                     decodedBytes[bytesCount] *= 16;
-                    decodedBytes[bytesCount] += cBeHex;
+                    decodedBytes[bytesCount] += nibble;
                     bytesCount++;
                 }
                 else
                 {
-                    decodedBytes[bytesCount] = cBeHex;
+                    decodedBytes[bytesCount] = nibble;
                 }
             }
             if (len % 2 != 0) return -2;
@@ -301,12 +301,12 @@ namespace BravoNix
         /// </summary>
         public static byte SUM(byte[] buf)
         {
-            byte crc = 0;
+            byte sum = 0;
             for (int i = 0; i < buf.Length; i++)
             {
-                crc += buf[i];
+                sum += buf[i];
             }
-            return crc;
+            return sum;
         }
 
         /// <summary>
@@ -315,19 +315,19 @@ namespace BravoNix
         /// </summary>
         public static string FormatString(byte[] Buf,int Count = -1)
         {
-            string b = string.Empty;
+            string text = string.Empty;
             int index = 0;
             if (Count < 0)
                 Count = Buf.Length;
 
-            foreach (byte c in Buf)
+            foreach (byte value in Buf)
             {
                 if (index >= Count) break;
-                b += c.ToString("X02");
+                text += value.ToString("X02");
                 index++;
             }
-            b = b.TrimEnd(' ');
-            return b;
+            text = text.TrimEnd(' ');
+            return text;
         }
 
         public byte PayloadSize
@@ -368,7 +368,7 @@ namespace BravoNix
 
         public WICED_HEX_ROW(WICEDHexFile fileBelongTo, int rowIndex, string hexFileRowStr)
         {
-            string xStr = hexFileRowStr.TrimStart();
+            string rowStr = hexFileRowStr.TrimStart();
             byte[] buffer = new byte[512];
             int decoded;
             
@@ -378,11 +378,11 @@ namespace BravoNix
             decodedBytes =new byte[WHEX_HEADER_SIZE - 1];
             IsValid = false;
             // 11 characters is ':' plus ten hex digits, the size of a row with no payload.
-            if (xStr.Length < (WHEX_HEADER_SIZE * 2 + 1)) return;//Skip empty row
+            if (rowStr.Length < (WHEX_HEADER_SIZE * 2 + 1)) return;//Skip empty row
             
-            startChar = xStr[0];
+            startChar = rowStr[0];
 
-            decoded = DecodeHexStr(xStr.Substring(1), buffer);
+            decoded = DecodeHexStr(rowStr.Substring(1), buffer);
             if(decoded > (WHEX_HEADER_SIZE-1))
             {
                 decodedBytes = new byte[decoded];

@@ -69,12 +69,12 @@ namespace BravoNix
                 WICEDHexFile hexFile = new WICEDHexFile();
                 if (HexContent == null)
                 {
-                    if (hexFile.LoadFile(fwFileName, calcSha256, ScanSS) != 0)
+                    if (hexFile.LoadFile(fwFileName, calcSha256, ScanSS) != CY_ERROR_SUCCESS)
                     {
                         return null;
                     }
                 }
-                else if (hexFile.LoadHexStr(HexContent, fwFileName, ScanSS) != 0)
+                else if (hexFile.LoadHexStr(HexContent, fwFileName, ScanSS) != CY_ERROR_SUCCESS)
                 {
                     return null;
                 }
@@ -235,9 +235,9 @@ namespace BravoNix
                 (byte)((GeneratedID >> 0) & 0xFF), (byte)((GeneratedID >> 8) & 0xFF), (byte)((GeneratedID >> 16) & 0xFF), (byte)((GeneratedID >> 24) & 0xFF)};
             }
 
-            WICED_HEX_ROW WAddressRow = new WICED_HEX_ROW(hexFile, 0, 2, 0, 4, MFIDAddress);
-            WICED_HEX_ROW WMFIDRow = new WICED_HEX_ROW(hexFile, 0, (byte)MFIDAndSetupID.Length, (ushort)((DownloadAddress >> 0) & 0xFFFF), 0, MFIDAndSetupID);
-            WICED_HEX_ROW EndRow = new WICED_HEX_ROW(hexFile, 0, 0, 0, 1, null);
+            WICED_HEX_ROW WAddressRow = new WICED_HEX_ROW(hexFile, 0, 2, 0, WICED_HEX_ROW.WHEX_ROW_TYPE_EXT_LINEAR_ADDR, MFIDAddress);
+            WICED_HEX_ROW WMFIDRow = new WICED_HEX_ROW(hexFile, 0, (byte)MFIDAndSetupID.Length, (ushort)((DownloadAddress >> 0) & 0xFFFF), WICED_HEX_ROW.WHEX_ROW_TYPE_DATA, MFIDAndSetupID);
+            WICED_HEX_ROW EndRow = new WICED_HEX_ROW(hexFile, 0, 0, 0, WICED_HEX_ROW.WHEX_ROW_TYPE_END, null);
             hexFile.pRows.Add(WAddressRow);
             hexFile.pRows.Add(WMFIDRow);
             hexFile.pRows.Add(EndRow);
@@ -334,7 +334,7 @@ namespace BravoNix
             string hstr = GenStaticDataHexFileStr(DownloadAddress, GeneratedMFID, SetupID, UUID, TokenB64);
             if (hstr.Length > 0)
             {
-                if (hexFile.LoadHexStr(hstr, hexFile.fileName, false) != 0)
+                if (hexFile.LoadHexStr(hstr, hexFile.fileName, false) != CY_ERROR_SUCCESS)
                 {
                     return null;
                 }
@@ -348,7 +348,7 @@ namespace BravoNix
         /// <summary>
         /// Both overloads return the digest as 64 uppercase hex digits.
         /// </summary>
-        static private String SHA256Encrypt(String strIN)
+        static private String SHA256Hex(String strIN)
         {
             SHA256Managed Sha256 = new SHA256Managed();
             byte[] bytValue = Sha256.ComputeHash(System.Text.Encoding.ASCII.GetBytes(strIN));
@@ -360,7 +360,7 @@ namespace BravoNix
             }
             return result;
         }
-        static private String SHA256Encrypt(byte[] bytes)
+        static private String SHA256Hex(byte[] bytes)
         {
             SHA256Managed Sha256 = new SHA256Managed();
             byte[] bytValue = Sha256.ComputeHash(bytes);
@@ -383,7 +383,7 @@ namespace BravoNix
             {
                 FileStream myStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 BinaryReader myReader = new BinaryReader(myStream);
-                result = SHA256Encrypt(myReader.ReadBytes(10 * 1024 * 1024));
+                result = SHA256Hex(myReader.ReadBytes(10 * 1024 * 1024));
                 ShowDebugMsg("\"" + fileName + "\" SHA256: " + result);
                 myReader.Close();
                 myStream.Close();
@@ -418,7 +418,7 @@ namespace BravoNix
                         continue;
                     }
                     this.pRows.Add(eHexRow);
-                    if (eHexRow.RowType == 0)
+                    if (eHexRow.RowType == WICED_HEX_ROW.WHEX_ROW_TYPE_DATA)
                     {
                         if (eHexRow.PayloadSize > maxWriteSize) maxWriteSize = eHexRow.PayloadSize;
                         totalPayloadSize += eHexRow.PayloadSize;
@@ -521,12 +521,12 @@ namespace BravoNix
         }
         public String DumpToString()
         {
-            String ss = "";
+            String dump = "";
             foreach (WICED_HEX_ROW wr in this.pRows)
             {
-                ss += wr.ToString() + "\n";
+                dump += wr.ToString() + "\n";
             }
-            return ss;
+            return dump;
         }
         public override string ToString()
         {
@@ -584,12 +584,12 @@ namespace BravoNix
                 switch (wRow.RowType)
                 {
                     // Type 02 takes a 16-bit segment times 16: payload 12 34 gives 0x12340.
-                    case 0x02: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 12) + ((wRow.Payload[1]) << 4)); } break;
-                    case 0x03: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 12) + ((wRow.Payload[1]) << 4) + ((wRow.Payload[2]) << 8) + (wRow.Payload[3])); } break;
+                    case WICED_HEX_ROW.WHEX_ROW_TYPE_EXT_SEGMENT_ADDR: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 12) + ((wRow.Payload[1]) << 4)); } break;
+                    case WICED_HEX_ROW.WHEX_ROW_TYPE_START_SEGMENT_ADDR: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 12) + ((wRow.Payload[1]) << 4) + ((wRow.Payload[2]) << 8) + (wRow.Payload[3])); } break;
                     // Type 04 sets the upper 16 bits: payload 00 50 gives 0x00500000.
-                    case 0x04: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 24) + ((wRow.Payload[1]) << 16)); } break;
-                    case 0x05: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 24) + ((wRow.Payload[1]) << 16) + ((wRow.Payload[2]) << 8) + (wRow.Payload[3])); } break;
-                    case 0x00:
+                    case WICED_HEX_ROW.WHEX_ROW_TYPE_EXT_LINEAR_ADDR: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 24) + ((wRow.Payload[1]) << 16)); } break;
+                    case WICED_HEX_ROW.WHEX_ROW_TYPE_START_LINEAR_ADDR: { RowSetAddress = (UInt32)(((wRow.Payload[0]) << 24) + ((wRow.Payload[1]) << 16) + ((wRow.Payload[2]) << 8) + (wRow.Payload[3])); } break;
+                    case WICED_HEX_ROW.WHEX_ROW_TYPE_DATA:
                         {
                             // The first data row fixes LaunchAddress as base plus its offset, for
                             // example 0x00500000 + 0x0000.
@@ -609,7 +609,7 @@ namespace BravoNix
                             }
                             else
                             {
-                                RowEndAddress = (UInt32)(thisDataStartAddress + wRow.PayloadSize);
+                                RowEndAddress = thisDataStartAddress + wRow.PayloadSize;
                                 if (ScanSS) ssRows.Add(wRow);
                             }
                         }
@@ -623,8 +623,7 @@ namespace BravoNix
             // Parsing also sets IsSS20706Format, which the rescan check below compares.
             if (ScanSS)
             {
-                List<TLV> tlvList = ParseSSBytes();
-                PrintSSRows(tlvList.ToArray());
+                PrintSSRows(ParseSSBytes().ToArray());
                 if (UpdateSSSection)
                 {
                     if (PrevLaunchAddress != LaunchAddress || PrevIsSS20706Format != IsSS20706Format)
@@ -694,11 +693,11 @@ namespace BravoNix
                 // In the non-20706 format, entries switch to app form after the first item 0xFE
                 // group 0 entry, which is itself read in org form. Parsing stops at the first
                 // entry whose length runs past the end.
-                TLV at = TLV.New(IsSS20706Format || isAppTlv, tlvs_bytes, offset);
-                if (at == null) break;
-                tlvs.Add(at);
-                offset += at.Size();
-                if (at.item == 0xFE && at.groupId == 0)
+                TLV tlv = TLV.New(IsSS20706Format || isAppTlv, tlvs_bytes, offset);
+                if (tlv == null) break;
+                tlvs.Add(tlv);
+                offset += tlv.Size();
+                if (tlv.item == TLV.ORGTLV_TERMINATE_ITEM && tlv.groupId == 0)
                 {
                     isAppTlv = true;
                 }
@@ -883,8 +882,7 @@ namespace BravoNix
         }
         public byte[] ReadBDAddr()
         {
-            List<TLV> tlvs = ParseSSBytes();
-            foreach (TLV tlv in tlvs.ToArray())
+            foreach (TLV tlv in ParseSSBytes().ToArray())
             {
                 if (tlv.IsBDA())
                 {
