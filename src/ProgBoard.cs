@@ -153,31 +153,31 @@ namespace BravoNix
             // Each array is indexed by (int)PinName, so the DutPinName values must stay within
             // 0..3. A larger value throws IndexOutOfRangeException. An entry of -1 means the board
             // has no such pin.
-            int[] PinNo_Dut1 = null;
+            int[] PinNos = null;
             switch (Type)
             {
                 case ProgBoardParams.ProgBoardType.ProgKit013025: 
-                    PinNo_Dut1 = new int[4] {1, -1, 2, 3}; 
+                    PinNos = new int[4] {1, -1, 2, 3}; 
                     break;
                 case ProgBoardParams.ProgBoardType.ProgKit343026:
-                    PinNo_Dut1 = new int[4] { 1, 2, -1, 3 };
+                    PinNos = new int[4] { 1, 2, -1, 3 };
                     break;
                 case ProgBoardParams.ProgBoardType.ProgKit423028:
-                    PinNo_Dut1 = new int[4] { 1, 2, -1, -1 };
+                    PinNos = new int[4] { 1, 2, -1, -1 };
                     break;
                 case ProgBoardParams.ProgBoardType.ProgKit353027:
-                    PinNo_Dut1 = new int[4] { 1, 2, -1, 3 };
+                    PinNos = new int[4] { 1, 2, -1, 3 };
                     break;
                 case ProgBoardParams.ProgBoardType.MTKBoard:
                     // The pin numbers depend on DutNo. DUT 1 gives pins {2, 1, 1, -1}; DUT 2 gives
                     // {4, 3, 3, -1}. The other board types ignore DutNo.
-                    PinNo_Dut1 = new int[4] { DutNo * 2, DutNo * 2 - 1, DutNo * 2 - 1, -1 };
+                    PinNos = new int[4] { DutNo * 2, DutNo * 2 - 1, DutNo * 2 - 1, -1 };
                     break;
                    
             }
-            if (PinNo_Dut1 != null)
+            if (PinNos != null)
             {
-                return PinNo_Dut1[(int)PinName];
+                return PinNos[(int)PinName];
             }
             // An unlisted board type maps every pin to -1, so PullDutPin reports the pin as
             // unsupported.

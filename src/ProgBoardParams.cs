@@ -72,9 +72,9 @@ namespace BravoNix
         {
             if (CompatiableChipModels == null)
                 return true;
-            foreach (VELLELORChipModel i in CompatiableChipModels)
+            foreach (VELLELORChipModel Model in CompatiableChipModels)
             {
-                if (i == ChipModel) return true;
+                if (Model == ChipModel) return true;
             }
             return false;
         }
@@ -82,9 +82,9 @@ namespace BravoNix
         {
             if (CompatiableModules == null)
                 return true;
-            foreach (string i in CompatiableModules)
+            foreach (string Module in CompatiableModules)
             {
-                if (i == ModuleName) return true;
+                if (Module == ModuleName) return true;
             }
             return false;
         }
@@ -99,28 +99,27 @@ namespace BravoNix
         /// </summary>
         public static void SelectDefaultProgrammingBoard(string BoardName)
         {
-            string OldName = Default.Name;
-            bool ret = false;
+            bool NeedEvent = false;
             // A call with the current name returns here without raising the event.
-            if (OldName == BoardName) return;
-            foreach (ProgBoardParams i in SupportedBoards)
+            if (Default.Name == BoardName) return;
+            foreach (ProgBoardParams Board in SupportedBoards)
             {
-                if (BoardName == i.Name)
+                if (BoardName == Board.Name)
                 {
-                    ret = true;
-                    Default = i;
+                    NeedEvent = true;
+                    Default = Board;
                     // With duplicate names, the first entry in SupportedBoards wins.
                     break;
                 }
             }
-            if (ret == false)
+            if (NeedEvent == false)
             {
-                ret = true;
+                NeedEvent = true;
                 // Fallback for an unknown name, so the order of SupportedBoards decides which
                 // board this is.
                 Default = SupportedBoards[0];
             }
-            if (ret && OnDefaultProgrammingBoardChange != null)
+            if (NeedEvent && OnDefaultProgrammingBoardChange != null)
                 OnDefaultProgrammingBoardChange(); 
         }
 

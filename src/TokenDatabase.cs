@@ -66,37 +66,37 @@ namespace BravoNix
 				if (File.Exists(ValidTokensFileName))
 				{
 					streamReader = new StreamReader(ValidTokensFileName, Encoding.ASCII);
-					string str = streamReader.ReadLine();
-					int num = 0;
-					for (; str != null; num++, str = streamReader.ReadLine())
+					string line = streamReader.ReadLine();
+					int rowNo = 0;
+					for (; line != null; rowNo++, line = streamReader.ReadLine())
 					{
 						// Rows are saved as quoted fields, so both the whole line and each field
 						// are trimmed of quotes, and the UUID of its braces ({...} as a GUID is
 						// written). Row numbers in the log are zero-based.
-						str = str.Trim(TokenDatabase.TrimCharsOfCSV);
-						string[] strArrays = str.Split(new char[] { ',' });
+						line = line.Trim(TokenDatabase.TrimCharsOfCSV);
+						string[] fields = line.Split(new char[] { ',' });
 						// Rows with fewer than three fields are skipped. Fields beyond the third
 						// are ignored.
-						if (strArrays.Length < 3)
+						if (fields.Length < 3)
 						{
-							this.Log.PrintLog(this, string.Format("Token CSV field count error on row[{0}].", num), LogDetailLevel.LogRelevant);
+							this.Log.PrintLog(this, string.Format("Token CSV field count error on row[{0}].", rowNo), LogDetailLevel.LogRelevant);
 						}
 						else
 						{
-							strArrays[0] = strArrays[0].Trim(TokenDatabase.TrimCharsOfCSV);
-							strArrays[1] = strArrays[1].Trim(TokenDatabase.TrimCharsOfCSV).Trim('{', '}');
-							strArrays[2] = strArrays[2].Trim(TokenDatabase.TrimCharsOfCSV);
-							if (!TokenDatabase.IsValidUUID(strArrays[1]) || !TokenDatabase.IsValidTokenB64(strArrays[2]))
+							fields[0] = fields[0].Trim(TokenDatabase.TrimCharsOfCSV);
+							fields[1] = fields[1].Trim(TokenDatabase.TrimCharsOfCSV).Trim('{', '}');
+							fields[2] = fields[2].Trim(TokenDatabase.TrimCharsOfCSV);
+							if (!TokenDatabase.IsValidUUID(fields[1]) || !TokenDatabase.IsValidTokenB64(fields[2]))
 							{
-								this.Log.PrintLog(this, string.Format("Token CSV format error on row[{0}].", num), LogDetailLevel.LogRelevant);
+								this.Log.PrintLog(this, string.Format("Token CSV format error on row[{0}].", rowNo), LogDetailLevel.LogRelevant);
 							}
 							else
 							{
 								lock (this.UUIDs)
 								{
-									this.TokenIDs.Add(strArrays[0]);
-									this.UUIDs.Add(strArrays[1]);
-									this.TokenB64s.Add(strArrays[2]);
+									this.TokenIDs.Add(fields[0]);
+									this.UUIDs.Add(fields[1]);
+									this.TokenB64s.Add(fields[2]);
 								}
 							}
 						}
@@ -135,30 +135,30 @@ namespace BravoNix
 				if (File.Exists(SetupIDAndTokensFileName))
 				{
 					streamReader = new StreamReader(SetupIDAndTokensFileName, Encoding.ASCII);
-					string str = streamReader.ReadLine();
-					int num = 0;
-					while (str != null)
+					string line = streamReader.ReadLine();
+					int fileCount = 0;
+					while (line != null)
 					{
-						str = str.Trim(TokenDatabase.TrimCharsOfCSV);
-						string[] strArrays = str.Split(new char[] { ',' });
-						for (int i = 0; i < (int)strArrays.Length; i++)
+						line = line.Trim(TokenDatabase.TrimCharsOfCSV);
+						string[] fields = line.Split(new char[] { ',' });
+						for (int i = 0; i < fields.Length; i++)
 						{
-							strArrays[i] = strArrays[i].Trim(TokenDatabase.TrimCharsOfCSV);
+							fields[i] = fields[i].Trim(TokenDatabase.TrimCharsOfCSV);
 						}
-						if ((int)strArrays.Length >= 4)
+						if (fields.Length >= 4)
 						{
-							int num1 = 0;
-							string str1 = null;
-							WICEDHexFile wICEDHexFile = WICEDHexFile.GenStaticDataHexFile(null, 0xff000800U, int.Parse(strArrays[0]), out num1, ASCIIEncoding.ASCII.GetBytes(strArrays[1]), out str1, strArrays[2], strArrays[3]);
-							if (wICEDHexFile != null)
+							int generatedMFID = 0;
+							string generatedSetupIDStr = null;
+							WICEDHexFile staticDataHexFile = WICEDHexFile.GenStaticDataHexFile(null, 0xff000800U, int.Parse(fields[0]), out generatedMFID, ASCIIEncoding.ASCII.GetBytes(fields[1]), out generatedSetupIDStr, fields[2], fields[3]);
+							if (staticDataHexFile != null)
 							{
-								num++;
-								StreamWriter streamWriter = new StreamWriter(string.Format("staticdata_Dec18_{0}.hex", num), false, Encoding.ASCII);
-								streamWriter.Write(wICEDHexFile.DumpToString());
+								fileCount++;
+								StreamWriter streamWriter = new StreamWriter(string.Format("staticdata_Dec18_{0}.hex", fileCount), false, Encoding.ASCII);
+								streamWriter.Write(staticDataHexFile.DumpToString());
 								streamWriter.Close();
 							}
 						}
-						str = streamReader.ReadLine();
+						line = streamReader.ReadLine();
 					}
 					streamReader.Close();
 					streamReader = null;
@@ -247,7 +247,7 @@ namespace BravoNix
 			{
 				return false;
 			}
-			if ((int)UUID.Split(new char[] { '-' }).Length != 5)
+			if (UUID.Split(new char[] { '-' }).Length != 5)
 			{
 				return false;
 			}
@@ -316,10 +316,7 @@ namespace BravoNix
 
 		public override string ToString()
 		{
-			string str = "TokenDB ";
-			string fileName = this.FileName;
-			int count = this.UUIDs.Count;
-			return string.Concat(str, fileName, "(", count.ToString(), ")");
+			return string.Concat("TokenDB ", this.FileName, "(", this.UUIDs.Count.ToString(), ")");
 		}
 	}
 }
