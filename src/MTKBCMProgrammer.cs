@@ -477,7 +477,7 @@ namespace BravoNix
                 // events keep arriving. Any other unexpected event fails at once.
                 while (true)
                 {
-                    EvtBuf = HCISupport.ReadAPacketUntilTimeout(DUTPort, Log, this, 4, TimeoutMs);
+                    EvtBuf = HCISupport.ReadAPacketUntilTimeout(DUTPort, Log, this, HCIDefs.HCI_UART_PREFIX_EVENT, TimeoutMs);
 
                     if (EvtBuf != null && EvtBuf.Length > 0)
                     {
@@ -997,7 +997,7 @@ namespace BravoNix
                 if (verify == VELLELORFwVerifyMethod.VERIFY_CRC)
                 {
                     if (BlockCrc.Size == 0) { BlockCrc.StartAddr = NextAddr; }
-                    BlockCrc.Crc = BlockCrc.Crc32Util.CalcCrc32(BlockCrc.Crc, BufferedData, offset, (int)BufferedSize);
+                    BlockCrc.Crc = BlockCrc.Crc32Util.CalcCrc32(BlockCrc.Crc, BufferedData, offset, BufferedSize);
                     BlockCrc.Size += (uint)BufferedSize;
                     if ((BlockCrc.Size > 0) && (!SendVerifyCRC(BlockCrc)))
                     {
@@ -1052,24 +1052,24 @@ namespace BravoNix
 
         private bool ReadBDAddrFromNVRam(out byte[] BDAddr)
         {
-            byte[] tmp;
+            byte[] storedBDAddr;
             // 0xCCCCCCCC means the segment address is not configured, and no read is attempted.
             if (ProgParams.DLConfigSSSegmentAddr != 0xCCCCCCCC)
             {
-                tmp = new byte[6];
+                storedBDAddr = new byte[6];
                 // The BD_ADDR location is segment address + DLConfigSSLocation + BDAddrOffsetInSS.
-                if (SendReadAndVerifyRam(ProgParams.DLConfigSSSegmentAddr + ProgParams.DLConfigSSLocation + ProgParams.BDAddrOffsetInSS, tmp, 0, 6, false))
+                if (SendReadAndVerifyRam(ProgParams.DLConfigSSSegmentAddr + ProgParams.DLConfigSSLocation + ProgParams.BDAddrOffsetInSS, storedBDAddr, 0, 6, false))
                 {
-                    if (BDAGenerator.IsValidBDA(tmp))
+                    if (BDAGenerator.IsValidBDA(storedBDAddr))
                     {
                         // Validity is checked in stored order, and the address is returned with
                         // the byte order reversed.
-                        BDAddr = new byte[] { tmp[5], tmp[4], tmp[3], tmp[2], tmp[1], tmp[0] };
+                        BDAddr = new byte[] { storedBDAddr[5], storedBDAddr[4], storedBDAddr[3], storedBDAddr[2], storedBDAddr[1], storedBDAddr[0] };
                         return true;
                     }
                     else
                     {
-                        Log.PrintLog(this, "Invalid BD_ADDR: " + BDAGenerator.GetTextFromByteArray(tmp), LogDetailLevel.LogRelevant);          
+                        Log.PrintLog(this, "Invalid BD_ADDR: " + BDAGenerator.GetTextFromByteArray(storedBDAddr), LogDetailLevel.LogRelevant);          
                     }
                 }
                 else
@@ -1112,7 +1112,7 @@ namespace BravoNix
                 // Each HCD row is sent unchanged as a complete packet. The expected reply echoes
                 // the row's opcode byte at index 1.
                 evt = new byte[] { 4, 14, 4, 0x01, hcdRow[1], 0xFC, 0 };
-                isCmdLaunchApp = (hcdRow[1] == 0x4E);
+                isCmdLaunchApp = (hcdRow[1] == WICEDHCDFile.HCD_LAUNCH_COMMAND);
                 // The row's address is little-endian in bytes 4 to 7. Data length is the length
                 // byte minus the 4 address bytes. Example: length byte 244 gives 240 data bytes.
                 addr = (uint)((hcdRow[7] << 24) + (hcdRow[6] << 16) + (hcdRow[5] << 8) + hcdRow[4]);
@@ -1231,7 +1231,7 @@ namespace BravoNix
                         // This check runs after the row is written. A file without a launch
                         // address therefore fails on its first data row, with that row already in
                         // device memory.
-                        if (hexFile.LaunchAddress == 0xCCCCCCCC)
+                        if (hexFile.LaunchAddress == WICEDHexFile.INVALID_LAUNCH_ADDRESS)
                         {
                             Log.PrintLog(this, hexFile.fileName + " LaunchAddress is not generated addr " + addr.ToString("X08"), LogDetailLevel.LogRelevant);
                             return false;                            
@@ -1416,7 +1416,7 @@ namespace BravoNix
             newTokenB64 = "";
             // Verification is NONE when ValidateAfterProgramming is off. DisableCRCVerify forces
             // readback (VERIFY_DATA). Otherwise ProgParams.VerifyMethod applies.
-            VELLELORFwVerifyMethod verifyMethod = (VELLELORFwVerifyMethod)((ValidateAfterProgramming) ? (Properties.Settings.Default.DisableCRCVerify ? (int)VELLELORFwVerifyMethod.VERIFY_DATA : (int)ProgParams.VerifyMethod) : (int)VELLELORFwVerifyMethod.VERIFY_NONE);
+            VELLELORFwVerifyMethod verifyMethod = ValidateAfterProgramming ? (Properties.Settings.Default.DisableCRCVerify ? VELLELORFwVerifyMethod.VERIFY_DATA : ProgParams.VerifyMethod) : VELLELORFwVerifyMethod.VERIFY_NONE;
 
             DateTime beginningTime = DateTime.Now;
 
@@ -1597,7 +1597,7 @@ namespace BravoNix
                 // The programming baud rate is changed only when the minidriver will be
                 // downloaded. A failed change is only logged, and the run continues at the current
                 // rate.
-                if (ProgParams.ProgBaudrate != 0 && ProgParams.ProgBaudrate != DUTPort.BaudRate)
+                if (ProgParams.ProgBaudrate != VELLELORDutProperties.DONT_CHANGE_BAUDRATE_FOR_PROGRAMMING && ProgParams.ProgBaudrate != DUTPort.BaudRate)
                 {
                     if (SendUpdateBaudRate(ProgParams.ProgBaudrate))
                     {
@@ -1848,7 +1848,7 @@ namespace BravoNix
                     if (DownloadHexFile(ProgParams.MaxWriteSize, miniDriver, VELLELORFwVerifyMethod.VERIFY_NONE))
                     {
                         // Launch Ram at minidrv.LaunchAddress
-                        if (miniDriver.LaunchAddress != 0xCCCCCCCC)
+                        if (miniDriver.LaunchAddress != WICEDHexFile.INVALID_LAUNCH_ADDRESS)
                         {
                             if (!SendLaunchRamAddr(miniDriver.LaunchAddress))
                             {
@@ -2127,8 +2127,8 @@ namespace BravoNix
             Array.Clear(ZEROBytes, 0, ZEROBytes.Length);
             Array.Clear(otpData, 0, otpData.Length);
             // The expected OTP content: all zero except bytes 33 and 35.
-            otpData[33] = (byte)0x0C;
-            otpData[35] = (byte)0x04;
+            otpData[33] = 0x0C;
+            otpData[35] = 0x04;
 
             if (SendReadAndVerifyOTP(readOtpData, 0, readOtpData.Length, false))
             {

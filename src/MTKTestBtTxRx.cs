@@ -517,7 +517,7 @@ namespace BravoNix
             // This is the expected Command Complete event for vendor opcode 0xFCxx with a status
             // of 0; byte 3 (the packet count) is taken from the reply, so only the other bytes
             // must match.
-            byte[] ExpectedEvent = new byte[] { HCIDefs.HCI_UART_PREFIX_EVENT, HCIDefs.HCI_COMMAND_COMPLETE_EVT, 0x04, 0x01, Cmd[1], 0xFC, HCIDefs.HCI_SUCCESS };
+            byte[] ExpectedEvent = new byte[] { 0x04, 0x0E, 0x04, 0x01, Cmd[1], 0xFC, 0x00 };
             if (HCISupport.WriteHCICmd(SPort, Log, Sender, Cmd, 20, true))
             {
                 // The reply is read with a fixed 500 ms timeout, whatever report period is in use.
